@@ -1,0 +1,60 @@
+using Kingdee.BOS;
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Orm.DataEntity;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using Kingdee.BOS.App.Data;
+
+namespace WelteTra
+{
+    /// <summary>
+    /// Runs after the save transaction of a receipt notice and writes every line's material code
+    /// into the header note.
+    /// </summary>
+    [Description("收料通知单保存汇总物料编码到表头上")]
+    public class HZWLBM : AbstractOperationServicePlugIn
+    {
+        /// <summary>
+        /// 收料通知单保存汇总物料编码到表头上
+        /// </summary>
+        /// <param name="e"></param>
+
+        public override void AfterExecuteOperationTransaction(AfterExecuteOperationTransaction e)
+        {
+            base.AfterExecuteOperationTransaction(e);
+            try
+            {
+                // Only the first saved entity is handled, so in a batch save the other bills are
+                // not updated.
+                string id = e.DataEntitys[0]["Id"].ToString();
+                string FNOTE = "";
+                string sql = @"/*dialect*/select T_BD_MATERIAL.fnumber from T_PUR_ReceiveEntry
+left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_PUR_ReceiveEntry.FMATERIALID
+where T_PUR_ReceiveEntry.fid =@fid";
+
+                DataSet ds = DBUtils.ExecuteDataSet(this.Context, sql, new List<SqlParam> { new SqlParam("@fid", KDDbType.String, id) });
+                for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
+                {
+                    // Each code is followed by ";", for example "A01;B02;". Duplicate materials
+                    // are repeated and zero lines give an empty note.
+                    FNOTE += ds.Tables[0].Rows[j]["fnumber"].ToString() + ";";
+                }
+
+                // The update is direct SQL, so it does not go through the bill model or its
+                // validation.
+                string sql2 = @"/*dialect*/UPDATE T_PUR_Receive set FNOTE=@note where fid=@fid";
+                DynamicObjectCollection m = DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
+                    new SqlParam("@note", KDDbType.String, FNOTE), new SqlParam("@fid", KDDbType.String, id));
+
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+    }
+}
