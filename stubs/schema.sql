@@ -1,0 +1,57 @@
+-- Stand-in for the ERP host's database (SQL Server in the host, PostgreSQL here): the host tables and
+-- columns that the plug-ins' SQL names, and the helpers that stubs' DBUtils maps SQL Server's
+-- dialect onto. Types: ids integer, dates timestamp, amounts and quantities numeric(23,10), codes,
+-- names and statuses varchar.
+
+-- Dates written into SQL text come from DateTime.ToString() in the invariant culture (MM/dd/yyyy).
+do $$ begin execute format('alter database %I set datestyle = ''ISO, MDY''', current_database()); end $$;
+set datestyle = 'ISO, MDY';
+
+-- CONVERT(varchar(n), x[, style]); style 120 is yyyy-mm-dd hh:mi:ss.
+create function kd_convert_varchar(n integer, x timestamp, style integer default 0) returns varchar
+    language sql immutable as $$
+    select left(case when style in (120, 20, 121, 23) then to_char(x, 'YYYY-MM-DD HH24:MI:SS')
+                     else to_char(x, 'Mon DD YYYY HH12:MIAM') end, n) $$;
+create function kd_convert_varchar(n integer, x numeric, style integer default 0) returns varchar
+    language sql immutable as $$ select left(x::text, n) $$;
+create function kd_convert_varchar(n integer, x text, style integer default 0) returns varchar
+    language sql immutable as $$ select left(x, n) $$;
+-- CONVERT(datetime, x, style): the datestyle reads x.
+create function kd_convert_datetime(x text, style integer default 0) returns timestamp
+    language sql stable as $$ select x::timestamp $$;
+-- DATEADD(part, n, d) and DATEDIFF(part, a, b): the boundaries crossed, as SQL Server counts them.
+create function kd_dateadd(part text, n integer, d timestamp) returns timestamp
+    language sql immutable as $$ select d + (n || ' ' || part)::interval $$;
+create function kd_datediff(part text, a timestamp, b timestamp) returns integer
+    language sql immutable as $$
+    select case lower(part)
+        when 'year' then extract(year from b)::integer - extract(year from a)::integer
+        when 'month' then (extract(year from b)::integer - extract(year from a)::integer) * 12
+                          + extract(month from b)::integer - extract(month from a)::integer
+        when 'day' then b::date - a::date
+    end $$;
+-- + between strings.
+create operator + (leftarg = text, rightarg = text, function = textcat);
+
+-- master.dbo.spt_values: the numbers 0 to 2047 of type 'p'.
+create table spt_values (name varchar, number integer, type varchar);
+insert into spt_values (number, type) select n, 'p' from generate_series(0, 2047) n;
+
+-- Materials and their groups.
+create table T_BD_MATERIAL (FMATERIALID integer, FNUMBER varchar, FMATERIALGROUP integer);
+create table T_BD_MATERIALGROUP (FID integer, FNUMBER varchar);
+
+-- Receipt notices.
+create table T_PUR_Receive (FID integer, FNOTE varchar);
+create table T_PUR_ReceiveEntry (FENTRYID integer, FID integer, FMATERIALID integer);
+
+-- Delivery notices.
+create table T_SAL_DELIVERYNOTICE (FID integer, FNOTE varchar);
+create table T_SAL_DELIVERYNOTICEENTRY (FENTRYID integer, FID integer, FMATERIALID integer);
+
+-- Sales contracts.
+create table T_CRM_CONTRACT (FID integer, FWLFZBMHJ varchar);
+create table T_CRM_CONTRACTENTRY (FENTRYID integer, FID integer, FMATERIALID integer);
+
+-- Sales price lists.
+create table T_SAL_PRICELISTENTRY (FENTRYID integer, FID integer, FMATERIALID integer, FEXPRIYDATE timestamp);
