@@ -55,3 +55,36 @@ create table T_CRM_CONTRACTENTRY (FENTRYID integer, FID integer, FMATERIALID int
 
 -- Sales price lists.
 create table T_SAL_PRICELISTENTRY (FENTRYID integer, FID integer, FMATERIALID integer, FEXPRIYDATE timestamp);
+
+-- Sales invoices and the tax invoices linked to their lines.
+create table T_IV_SALESIC (FID integer, FBILLNO varchar, FINVOICENO varchar, FDATE timestamp, F_KD_TEXT1 varchar,
+    F_KD_TEXT2 varchar, F_kd_Base integer, FCUSTOMERID integer, FSALEERID integer, FSETTLEORGID integer);
+create table T_IV_SALESICENTRY (FENTRYID integer, FID integer, FSEQ integer, FSRCBILLNO varchar);
+create table T_IV_GTINVOICE (FID integer, FIVNUMBER varchar);
+create table T_IV_GTINVOICEENTRY (FENTRYID integer, FID integer);
+create table T_IV_GTINVOICEENTRY_LK (FENTRYID integer, FSID integer);
+
+-- Receivables.
+create table t_AR_receivable (FID integer, FBILLNO varchar, FDATE timestamp, FFPH varchar);
+
+-- Waybills and couriers.
+create table T_SAL_KUAIDIBILL (FID integer, FKUAIDINUM varchar, FKUAIDICOMPANY integer, FSOURCEORDERID integer,
+    FSOURCEBILL varchar, FSENDERPHONE varchar);
+create table T_BD_KD100LOGISTICSCOM (FID integer, FNAME varchar, FCODE varchar);
+
+-- Sales outbound bills and their tracking rows.
+create table T_SAL_OUTSTOCK (FID integer, FBILLNO varchar, FDATE timestamp, FCUSTOMERID integer, FSTOCKORGID integer,
+    F_kd_Base1 integer, FSALESMANID integer);
+create table T_SAL_OUTSTOCKTRACE (FENTRYID integer, FID integer, FCARRYBILLNO varchar);
+
+-- Customers, their addresses and contacts.
+create table T_BD_CUSTOMER_L (FCUSTID integer, FNAME varchar, FLOCALEID integer);
+create table T_BD_CUSTLOCATION (FENTRYID integer, FADDRESS varchar, FTCONTACT integer);
+create table T_BD_COMMONCONTACT (FCONTACTID integer, FMOBILE varchar);
+create table T_BD_COMMONCONTACT_L (FCONTACTID integer, FNAME varchar, FLOCALEID integer);
+
+-- Salesmen, staff and employees.
+create table V_BD_SALESMAN (FID integer, FSTAFFID integer);
+create table T_BD_STAFF (FSTAFFID integer, FEmpInfoId integer);
+create table T_HR_EMPINFO (FID integer, FMOBILE varchar);
+create table T_HR_EMPINFO_L (FID integer, FNAME varchar, FLOCALEID integer);
