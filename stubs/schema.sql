@@ -38,7 +38,8 @@ create table spt_values (name varchar, number integer, type varchar);
 insert into spt_values (number, type) select n, 'p' from generate_series(0, 2047) n;
 
 -- Materials and their groups.
-create table T_BD_MATERIAL (FMATERIALID integer, FNUMBER varchar, FMATERIALGROUP integer);
+create table T_BD_MATERIAL (FMATERIALID integer, FNUMBER varchar, FMATERIALGROUP integer, FMASTERID integer, FUSEORGID integer);
+create table T_BD_MATERIALBASE (FMATERIALID integer, FERPCLSID integer);
 create table T_BD_MATERIALGROUP (FID integer, FNUMBER varchar);
 
 -- Receipt notices.
@@ -46,7 +47,7 @@ create table T_PUR_Receive (FID integer, FNOTE varchar);
 create table T_PUR_ReceiveEntry (FENTRYID integer, FID integer, FMATERIALID integer);
 
 -- Delivery notices.
-create table T_SAL_DELIVERYNOTICE (FID integer, FNOTE varchar);
+create table T_SAL_DELIVERYNOTICE (FID integer, FNOTE varchar, FDOCUMENTSTATUS varchar);
 create table T_SAL_DELIVERYNOTICEENTRY (FENTRYID integer, FID integer, FMATERIALID integer);
 
 -- Sales contracts.
@@ -88,3 +89,30 @@ create table V_BD_SALESMAN (FID integer, FSTAFFID integer);
 create table T_BD_STAFF (FSTAFFID integer, FEmpInfoId integer);
 create table T_HR_EMPINFO (FID integer, FMOBILE varchar);
 create table T_HR_EMPINFO_L (FID integer, FNAME varchar, FLOCALEID integer);
+
+-- Sales orders.
+create table T_SAL_ORDER (FID integer, FDATE timestamp, FDOCUMENTSTATUS varchar, FCLOSESTATUS varchar, FCANCELSTATUS varchar);
+create table T_SAL_ORDERENTRY (FENTRYID integer, FID integer, FMATERIALID integer, FQTY numeric(23,10),
+    FMRPCLOSESTATUS varchar, FMRPFREEZESTATUS varchar, FMRPTERMINATESTATUS varchar);
+
+-- Inventory, stock names and reservations.
+create table T_STK_INVENTORY (FID integer, FMATERIALID integer, FSTOCKORGID integer, FSTOCKID integer,
+    FBASEQTY numeric(23,10), FBASEAVBQTY numeric(23,10));
+create table T_BD_STOCK_L (FSTOCKID integer, FNAME varchar);
+create table T_META_BASEDATATYPE (FBASEDATATYPEID varchar, FSTRATEGYTYPE integer);
+create table T_PLN_RESERVELINK (FID integer);
+create table T_PLN_RESERVELINKENTRY (FENTRYID integer, FID integer, FSUPPLYINTERID integer, FSUPPLYFORMID varchar,
+    FBASEQTY numeric(23,10), FSECQTY numeric(23,10));
+
+-- Purchase orders, requisitions and bill types.
+create table T_PUR_POORDERENTRY (FENTRYID integer, FID integer, FMATERIALID integer, FQTY numeric(23,10));
+create table T_PUR_POORDERENTRY_R (FENTRYID integer, FSRCBILLNO varchar, FSTOCKBASESTOCKINQTY numeric(23,10));
+create table T_PUR_REQUISITION (FID integer, FBILLNO varchar, FBILLTYPEID integer, FDOCUMENTSTATUS varchar);
+create table T_PUR_REQENTRY (FENTRYID integer, FID integer);
+create table T_PUR_REQENTRY_LK (FENTRYID integer, FSID integer);
+create table T_BAS_BILLTYPE (FBILLTYPEID integer, FNUMBER varchar);
+
+-- Production orders.
+create table T_PRD_MO (FID integer, FBILLNO varchar);
+create table T_PRD_MOENTRY (FENTRYID integer, FID integer);
+create table T_PRD_MOENTRY_LK (FENTRYID integer, FSID integer);

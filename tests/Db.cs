@@ -41,7 +41,7 @@ namespace Tests
             Execute("do $$ declare t text; begin for t in select tablename from pg_tables where schemaname = 'public' and tablename <> 'spt_values'"
                 + " loop execute format('truncate %I', t); end loop; end $$");
             ServiceHelper.Results.Clear();
-            K3CloudApiClient.FailNext = false;
+            K3CloudApiClient.FailNext = null;
         }
 
         /// <summary>Inserts rows: values holds one value per column for each row in turn.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the ERP host's Web API client: no network. Each call is recorded in Calls.
 // ValidateLogin answers a successful login, Push answers success with one new bill and Save
-// answers success, unless a test set FailNext: then that next call answers a failure.
+// answers success, unless a test set FailNext to a method's name: then that method's next call
+// answers a failure.
 // The bill a push makes has the Id that counts up from 1 in each run (Reset starts it again)
 // and the Number "BILL" followed by that Id in six digits: the first push makes Id 1, BILL000001.
 using System.Collections.Generic;
@@ -26,7 +27,7 @@ namespace Kingdee.BOS.WebApi.Client
     public class K3CloudApiClient
     {
         public static readonly List<ApiCall> Calls = new List<ApiCall>();
-        public static bool FailNext { get; set; }
+        public static string FailNext { get; set; }
         private static int lastId;
 
         public K3CloudApiClient(string serverUrl) => ServerUrl = serverUrl;
@@ -42,13 +43,13 @@ namespace Kingdee.BOS.WebApi.Client
         public string ValidateLogin(string dbId, string userName, string password, int lcid)
         {
             Calls.Add(new ApiCall("ValidateLogin", dbId, userName));
-            return new JObject { ["LoginResultType"] = Failing() ? 0 : 1 }.ToString();
+            return new JObject { ["LoginResultType"] = Failing("ValidateLogin") ? 0 : 1 }.ToString();
         }
 
         public string Push(string formId, string data)
         {
             Calls.Add(new ApiCall("Push", formId, data));
-            if (Failing())
+            if (Failing("Push"))
             {
                 return Failure("push refused");
             }
@@ -59,14 +60,17 @@ namespace Kingdee.BOS.WebApi.Client
         public string Save(string formId, string data)
         {
             Calls.Add(new ApiCall("Save", formId, data));
-            return Failing() ? Failure("save refused") : Success(new JArray());
+            return Failing("Save") ? Failure("save refused") : Success(new JArray());
         }
 
-        private static bool Failing()
+        private static bool Failing(string method)
         {
-            bool fail = FailNext;
-            FailNext = false;
-            return fail;
+            if (FailNext != method)
+            {
+                return false;
+            }
+            FailNext = null;
+            return true;
         }
 
         private static string Success(JArray entities) => Answer(true, new JArray(), entities);
