@@ -181,7 +181,7 @@ where type='p' AND number <= DATEDIFF(month,@FDate,@FDate1) ";
                                     DaQuMinChen,
                                     XiaoShouEr,
                                     XiaoShouChenBen,
-                                    MaoLi-TuiHuoJinEr MaoLi,
+                                    MaoLi-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end) MaoLi,
                                     XiaoShouZhiBiao,
                                     DaQuNeiMa1,
                                     TuiHuoJinEr,

@@ -76,6 +76,11 @@ namespace Tests
             return Output;
         }
 
+        /// <summary>The report rows the last run printed, a column name to its value each.</summary>
+        public static List<Dictionary<string, string>> Rows() => Output.Where(line => line.StartsWith("row: "))
+            .Select(line => line.Substring(5).Split("; ").Select(cell => cell.Split('=', 2)).ToDictionary(c => c[0], c => c[1]))
+            .ToList();
+
         /// <summary>What the last run printed, also when it threw.</summary>
         public static List<string> Output { get; private set; }
 

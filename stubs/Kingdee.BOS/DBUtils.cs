@@ -132,6 +132,9 @@ namespace Kingdee.BOS.App.Data
                 part = Regex.Replace(part, @"\bDATEDIFF\s*\(\s*(\w+)\s*,", "kd_datediff('$1',", RegexOptions.IgnoreCase);
                 return Regex.Replace(part, @"\bmaster\.dbo\.spt_values\b", "spt_values", RegexOptions.IgnoreCase);
             });
+            // A string literal result beside a numeric CASE result converts when that branch yields.
+            text = Regex.Replace(text, @"\bthen\s+('(?:[^']|'')*')(?=\s+(?:when\s+(?:(?!\bthen\b).)+?\bthen|else)\s+cast\s*\((?:(?!\bend\b).)*?\bas\s+numeric)",
+                "then kd_to_numeric($1)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             return MapUpdateFrom(text);
         }
 
