@@ -114,6 +114,7 @@ cast(round((case when sum(XSDD.FALLAMOUNTf) is null then cast(round(0,100) as  n
 cast(round((case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNT),100) as  numeric(38,0)) end)/sum(PAEZ_t_Cust_Entry100055.F_PAEZ_DANYUEZHIBIAO)*100,100) as  numeric(38,0)) WanChenlv,0 FAMOUNTDIGITS,{4} into {0}
                  from PAEZ_t_Cust_Entry100055
                 left join PAEZ_t_Cust_Entry100054 on PAEZ_t_Cust_Entry100054.FID=PAEZ_t_Cust_Entry100055.FID
+                left join T_BAS_ASSISTANTDATAENTRY_L DanXuanFuZhuZiLiao on DanXuanFuZhuZiLiao.FENTRYID =PAEZ_t_Cust_Entry100055.F_PAEZ_DAQU
                 left join T_BD_DEPARTMENT_L on T_BD_DEPARTMENT_L.FDEPTID=PAEZ_t_Cust_Entry100055.FBM and T_BD_DEPARTMENT_L.FLOCALEID=2052
                 left join (select sum(FCB) FCB,sum(FALLAMOUNTf) FALLAMOUNTf,sum(FALLAMOUNT) FALLAMOUNT,fbm,fdate from (
 select sum(case when T_SAL_ORDERENTRY.F_KD_PRICE*T_SAL_ORDERENTRY.FQTY=0 then  T_SAL_ORDERENTRY.F_KD_AMOUNT2*T_SAL_ORDERENTRY.FQTY else T_SAL_ORDERENTRY.F_KD_PRICE*T_SAL_ORDERENTRY.FQTY end) FCB,case when T_SAL_ORDERENTRY_F.FALLAMOUNT_LC<0 then sum(T_SAL_ORDERENTRY_F.FALLAMOUNT_LC) end FALLAMOUNTf,sum(T_SAL_ORDERENTRY_F.FALLAMOUNT_LC) FALLAMOUNT,T_BD_DEPARTMENT_L.FNAME fbm,CONVERT(varchar(7),T_SAL_ORDER.FDATE,120) fdate from T_SAL_ORDERENTRY 
