@@ -151,7 +151,8 @@ namespace Kingdee.BOS.App.Data
                 return sql;
             }
             string table = update.Groups[1].Value;
-            int from = TopLevelKeyword(sql, update.Index + update.Length, "FROM");
+            int from = TopLevel(sql, update.Index + update.Length,
+                i => Regex.IsMatch(sql.Substring(i), @"^FROM\b", RegexOptions.IgnoreCase) && !Regex.IsMatch(sql.Substring(i - 1, 1), @"\w"));
             if (from < 0 || !Regex.IsMatch(sql.Substring(from), @"\b" + table + @"\b", RegexOptions.IgnoreCase))
             {
                 return sql;
@@ -171,7 +172,8 @@ namespace Kingdee.BOS.App.Data
                 + ") kd_source WHERE " + table + ".ctid=kd_source.kd_ctid";
         }
 
-        private static int TopLevelKeyword(string sql, int start, string keyword)
+        /// <summary>The first index from start, outside literals and parentheses, where found holds.</summary>
+        private static int TopLevel(string sql, int start, Func<int, bool> found)
         {
             int depth = 0;
             bool quoted = false;
@@ -190,8 +192,7 @@ namespace Kingdee.BOS.App.Data
                 {
                     depth--;
                 }
-                else if (!quoted && depth == 0 && Regex.IsMatch(sql.Substring(i), @"^\b" + keyword + @"\b", RegexOptions.IgnoreCase)
-                    && (i == 0 || !char.IsLetterOrDigit(sql[i - 1]) && sql[i - 1] != '_'))
+                else if (!quoted && depth == 0 && found(i))
                 {
                     return i;
                 }
@@ -202,28 +203,11 @@ namespace Kingdee.BOS.App.Data
         private static List<string> SplitTopLevel(string list)
         {
             List<string> parts = new List<string>();
-            int depth = 0, start = 0;
-            bool quoted = false;
-            for (int i = 0; i < list.Length; i++)
+            int start = 0, comma;
+            while ((comma = TopLevel(list, start, i => list[i] == ',')) >= 0)
             {
-                char c = list[i];
-                if (c == '\'')
-                {
-                    quoted = !quoted;
-                }
-                else if (!quoted && c == '(')
-                {
-                    depth++;
-                }
-                else if (!quoted && c == ')')
-                {
-                    depth--;
-                }
-                else if (!quoted && depth == 0 && c == ',')
-                {
-                    parts.Add(list.Substring(start, i - start));
-                    start = i + 1;
-                }
+                parts.Add(list.Substring(start, comma - start));
+                start = comma + 1;
             }
             parts.Add(list.Substring(start));
             return parts;
