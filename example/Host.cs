@@ -52,7 +52,7 @@ namespace Example
                         RunOperation(operation, context, input, output);
                         break;
                     case IScheduleService task:
-                        task.Run(context, new Schedule { Name = className });
+                        task.Run(context, new Schedule());
                         output.WriteLine("task ended");
                         break;
                     case AbstractDynamicFormPlugIn form:
@@ -93,7 +93,7 @@ namespace Example
                 return entity;
             }).ToArray();
             plugIn.Context = context;
-            plugIn.BusinessInfo = new BusinessInfo { FormId = plugIn.GetType().Name };
+            plugIn.BusinessInfo = new BusinessInfo();
             plugIn.OperationResult = new OperationResult { OperateResult = entities.Select(e => new OperateResult()).ToList() };
             try
             {

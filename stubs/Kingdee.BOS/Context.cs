@@ -18,14 +18,9 @@ namespace Kingdee.BOS
 
     public class LocaleValue
     {
-        public LocaleValue(string value, int lcid)
-        {
-            Value = value;
-            LCID = lcid;
-        }
+        public LocaleValue(string value, int lcid) => Value = value;
 
         public string Value { get; }
-        public int LCID { get; }
 
         public override string ToString() => Value;
     }
@@ -35,9 +30,6 @@ namespace Kingdee.BOS
     {
         public KDBusinessException(string code, string message) : base(message)
         {
-            Code = code;
         }
-
-        public string Code { get; }
     }
 }

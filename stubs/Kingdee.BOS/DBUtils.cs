@@ -24,12 +24,10 @@ namespace Kingdee.BOS
         public SqlParam(string name, KDDbType type, object value)
         {
             Name = name;
-            DbType = type;
             Value = value;
         }
 
         public string Name { get; }
-        public KDDbType DbType { get; }
         public object Value { get; }
     }
 }

@@ -14,7 +14,6 @@ namespace Kingdee.BOS.Core.Metadata
     /// <summary>The bill's business metadata; the plug-ins only hand it on.</summary>
     public class BusinessInfo
     {
-        public string FormId { get; set; }
     }
 }
 

@@ -43,13 +43,11 @@ namespace Kingdee.BOS.Core.Report
     {
         public string FieldName { get; private set; }
         public LocaleValue Caption { get; private set; }
-        public SqlStorageType ColumnType { get; private set; }
-        public bool Visible { get; private set; }
         public List<ReportHeader> Children { get; } = new List<ReportHeader>();
 
         public ReportHeader AddChild(string fieldName, LocaleValue caption, SqlStorageType columnType, bool visible = true)
         {
-            ReportHeader child = new ReportHeader { FieldName = fieldName, Caption = caption, ColumnType = columnType, Visible = visible };
+            ReportHeader child = new ReportHeader { FieldName = fieldName, Caption = caption };
             Children.Add(child);
             return child;
         }
@@ -57,14 +55,10 @@ namespace Kingdee.BOS.Core.Report
 
     public class SummaryField
     {
-        public SummaryField(string fieldName, BOSEnums.Enu_SummaryType summaryType)
-        {
-            FieldName = fieldName;
-            SummaryType = summaryType;
-        }
+        /// <summary>The host totals the field; SUM is the only summary type.</summary>
+        public SummaryField(string fieldName, BOSEnums.Enu_SummaryType summaryType) => FieldName = fieldName;
 
         public string FieldName { get; }
-        public BOSEnums.Enu_SummaryType SummaryType { get; }
     }
 
     public class ReportTitles

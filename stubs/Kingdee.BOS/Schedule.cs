@@ -4,7 +4,6 @@ namespace Kingdee.BOS.Core
     /// <summary>The schedule entry that started the task.</summary>
     public class Schedule
     {
-        public string Name { get; set; }
     }
 }
 

@@ -30,9 +30,9 @@ namespace Kingdee.BOS.WebApi.Client
         public static string FailNext { get; set; }
         private static int lastId;
 
-        public K3CloudApiClient(string serverUrl) => ServerUrl = serverUrl;
-
-        public string ServerUrl { get; }
+        public K3CloudApiClient(string serverUrl)
+        {
+        }
 
         public static void Reset()
         {
