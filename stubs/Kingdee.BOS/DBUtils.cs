@@ -36,7 +36,7 @@ namespace Kingdee.BOS.App.Data
 {
     public static class DBUtils
     {
-        public const string LocalDatabase = "Host=localhost;Username=postgres;Password=postgres;Database=erp";
+        private const string LocalDatabase = "Host=localhost;Username=postgres;Password=postgres;Database=erp";
 
         public static string ConnectionString => Environment.GetEnvironmentVariable("ERP_DB") is string s && s != "" ? s : LocalDatabase;
 
@@ -120,7 +120,7 @@ namespace Kingdee.BOS.App.Data
         }
 
         /// <summary>Maps the SQL Server dialect that the plug-ins use onto PostgreSQL.</summary>
-        public static string MapDialect(string sql)
+        private static string MapDialect(string sql)
         {
             string text = OutsideLiterals(sql, part =>
             {
