@@ -71,7 +71,7 @@ namespace Example
         }
 
         /// <summary>A date becomes a DateTime, True and False booleans, the rest text.</summary>
-        public static object Value(string text)
+        private static object Value(string text)
         {
             if (DateTime.TryParseExact(text, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
             {

@@ -32,13 +32,13 @@ namespace Tests
             server.Database = name;
             Connection = server.ConnectionString;
             Environment.SetEnvironmentVariable("ERP_DB", Connection);
-            Execute(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
+            Scalar(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
         }
 
         /// <summary>Empties every table but spt_values and clears what a test handed to the stand-ins.</summary>
         public static void Fresh()
         {
-            Execute("do $$ declare t text; begin for t in select tablename from pg_tables where schemaname = 'public' and tablename <> 'spt_values'"
+            Scalar("do $$ declare t text; begin for t in select tablename from pg_tables where schemaname = 'public' and tablename <> 'spt_values'"
                 + " loop execute format('truncate %I', t); end loop; end $$");
             ServiceHelper.Results.Clear();
             K3CloudApiClient.FailNext = null;
@@ -50,7 +50,7 @@ namespace Tests
             int width = columns.Split(',').Length;
             IEnumerable<string> rows = Enumerable.Range(0, values.Length / width)
                 .Select(r => "(" + string.Join(",", Enumerable.Range(r * width + 1, width).Select(i => "$" + i)) + ")");
-            Execute($"insert into {table} ({columns}) values {string.Join(",", rows)}", values);
+            Scalar($"insert into {table} ({columns}) values {string.Join(",", rows)}", values);
         }
 
         public static object Scalar(string sql, params object[] values)
@@ -83,15 +83,6 @@ namespace Tests
 
         /// <summary>What the last run printed, also when it threw.</summary>
         public static List<string> Output { get; private set; }
-
-        private static void Execute(string sql, params object[] values)
-        {
-            using (NpgsqlConnection connection = new NpgsqlConnection(Connection))
-            using (NpgsqlCommand command = Command(connection, sql, values))
-            {
-                command.ExecuteNonQuery();
-            }
-        }
 
         private static NpgsqlCommand Command(NpgsqlConnection connection, string sql, object[] values)
         {
