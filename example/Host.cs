@@ -124,7 +124,8 @@ namespace Example
             DynamicObject bill = new DynamicObject { ["FKuaidiEntity"] = new DynamicObjectCollection { row } };
             plugIn.Context = context;
             plugIn.View = new DynamicFormView(new DynamicFormModel(bill));
-            plugIn.View.AddControl("FKuaidiEntity", new EntryGrid(0));
+            // With no fields given, no row is selected.
+            plugIn.View.AddControl("FKuaidiEntity", input.Count > 0 ? new EntryGrid(0) : new EntryGrid());
             plugIn.BarItemClick(new BarItemClickEventArgs(barItemKey));
             foreach (string name in row.Names)
             {

@@ -27,17 +27,21 @@ namespace WelteTra
 
         {
             // Only the toolbar button with this key is handled. Only the first selected row is
-            // used, and with no row selected selected[0] throws.
+            // used, and with no row selected nothing is done.
             if (e.BarItemKey == "tbButtonts")
             {
                 int[] selected = this.View.GetControl<Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel.EntryGrid>("FKuaidiEntity").GetSelectedRows();
+                if (selected.Length == 0)
+                {
+                    return;
+                }
                 DynamicObjectCollection collection1 = this.View.Model.DataObject["FKuaidiEntity"] as Kingdee.BOS.Orm.DataEntity.DynamicObjectCollection;
                 // The source order number is looked up as a sales outbound bill number and then as
                 // a sales invoice bill number, because a waybill can come from either document.
                 string ddh = collection1[selected[0]]["FSourceOrderNO"].ToString();
                 DynamicObject company = collection1[(selected[0])]["FKuaidiCompany"] as DynamicObject;
                 string sql = @"/*dialect*/select T_BD_COMMONCONTACT_L.FNAME,T_BD_CUSTOMER_L.FNAME KH,T_SAL_OUTSTOCK.FSTOCKORGID,T_BD_CUSTLOCATION.FADDRESS,T_BD_COMMONCONTACT.FMOBILE,T_HR_EMPINFO_L.FNAME g,T_HR_EMPINFO.FMOBILE h from T_SAL_OUTSTOCK 
-left join T_BD_CUSTOMER_L on T_BD_CUSTOMER_L.FCUSTID=T_SAL_OUTSTOCK.FCUSTOMERID
+left join T_BD_CUSTOMER_L on T_BD_CUSTOMER_L.FCUSTID=T_SAL_OUTSTOCK.FCUSTOMERID and T_BD_CUSTOMER_L.FLOCALEID=2052
 left join T_BD_CUSTLOCATION on T_SAL_OUTSTOCK.F_kd_Base1=T_BD_CUSTLOCATION.fentryid
 left join T_BD_COMMONCONTACT on T_BD_COMMONCONTACT.FCONTACTID=T_BD_CUSTLOCATION.FTCONTACT
 left join T_BD_COMMONCONTACT_L on T_BD_COMMONCONTACT.FCONTACTID=T_BD_COMMONCONTACT_L.FCONTACTID
@@ -58,9 +62,9 @@ left join T_HR_EMPINFO_L on T_HR_EMPINFO_L.FID=T_HR_EMPINFO.FID and T_HR_EMPINFO
                 {
 
                     // For courier code "shunfeng" the receiver is the contact name, a space, then
-                    // the customer name, for example "Li Lei Acme Ltd". Other couriers get the
-                    // contact name only.
-                    if (company["Code"].ToString() == "shunfeng")
+                    // the customer name, for example "Li Lei Acme Ltd". Other couriers, or none,
+                    // get the contact name only.
+                    if (company != null && company["Code"].ToString() == "shunfeng")
                     {
                         this.View.Model.SetValue("FReceiver", ds.Tables[0].Rows[0]["FNAME"] + " " + ds.Tables[0].Rows[0]["KH"], selected[0]);
 
@@ -100,7 +104,7 @@ left join T_HR_EMPINFO_L on T_HR_EMPINFO_L.FID=T_HR_EMPINFO.FID and T_HR_EMPINFO
                 if (ds2.Tables[0].Rows.Count > 0)
 
                 {
-                    if (company["Code"].ToString() == "shunfeng")
+                    if (company != null && company["Code"].ToString() == "shunfeng")
                     {
                         this.View.Model.SetValue("FReceiver", ds2.Tables[0].Rows[0]["FNAME"] + " " + ds2.Tables[0].Rows[0]["KH"], selected[0]);
 

@@ -28,30 +28,33 @@ namespace WelteTra
             base.AfterExecuteOperationTransaction(e);
             try
             {
-                // Only the first saved entity is handled, so in a batch save the other contracts
-                // are not updated.
-                string id = e.DataEntitys[0]["Id"].ToString();
-                string FNOTE = "";
-                string sql = @"/*dialect*/select T_BD_MATERIALGROUP.fnumber from T_CRM_CONTRACTENTRY
+                // Each saved entity is handled in turn, so in a batch save every one of the
+                // contracts is updated.
+                for (int i = 0; i < e.DataEntitys.Count(); i++)
+                {
+                    string id = e.DataEntitys[i]["Id"].ToString();
+                    string FNOTE = "";
+                    string sql = @"/*dialect*/select T_BD_MATERIALGROUP.fnumber from T_CRM_CONTRACTENTRY
 left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_CRM_CONTRACTENTRY.FMATERIALID
 left join T_BD_MATERIALGROUP on T_BD_MATERIAL.FMATERIALGROUP=T_BD_MATERIALGROUP.FID
 where T_CRM_CONTRACTENTRY.fid =@fid";
 
-                DataSet ds = DBUtils.ExecuteDataSet(this.Context, sql, new List<SqlParam> { new SqlParam("@fid", KDDbType.String, id) });
-                for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
-                {
-                    // Lines in the same group repeat that group code, for example "G1;G1;G2;". A
-                    // material with no group adds an empty entry followed by ";".
-                    FNOTE += ds.Tables[0].Rows[j]["fnumber"].ToString() + ";";
+                    DataSet ds = DBUtils.ExecuteDataSet(this.Context, sql, new List<SqlParam> { new SqlParam("@fid", KDDbType.String, id) });
+                    for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
+                    {
+                        // Lines in the same group repeat that group code, for example "G1;G1;G2;". A
+                        // material with no group adds an empty entry followed by ";".
+                        FNOTE += ds.Tables[0].Rows[j]["fnumber"].ToString() + ";";
+                    }
+
+                    // Writes straight to the contract header table, so bill field logic and validation
+                    // are not applied.
+                    string sql2 = @"/*dialect*/UPDATE T_CRM_CONTRACT set FWLFZBMHJ=@note where fid=@fid";
+
+
+                    DynamicObjectCollection m = DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
+                        new SqlParam("@note", KDDbType.String, FNOTE), new SqlParam("@fid", KDDbType.String, id));
                 }
-
-                // Writes straight to the contract header table, so bill field logic and validation
-                // are not applied.
-                string sql2 = @"/*dialect*/UPDATE T_CRM_CONTRACT set FWLFZBMHJ=@note where fid=@fid";
-
-
-                DynamicObjectCollection m = DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
-                    new SqlParam("@note", KDDbType.String, FNOTE), new SqlParam("@fid", KDDbType.String, id));
 
             }
             catch (Exception)

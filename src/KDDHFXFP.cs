@@ -78,17 +78,17 @@ on T_IV_SALESIC.fid=T_IV_SALESICENTRY.fid where FINVOICENO is not null and fdate
             string sql4 = @"/*dialect*/select FKUAIDINUM,T_BD_KD100LOGISTICSCOM.fname from T_SAL_KUAIDIBILL 
 left join T_BD_KD100LOGISTICSCOM on T_BD_KD100LOGISTICSCOM.fid=T_SAL_KUAIDIBILL.FKUAIDICOMPANY 
 left join T_IV_SALESIC on T_IV_SALESIC.fid=T_SAL_KUAIDIBILL.FSOURCEORDERID
-where (T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESOC' or T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESOC') and FKUAIDINUM!='' and T_IV_SALESIC.F_KD_TEXT1=''";
+where (T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESOC' or T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESIC') and FKUAIDINUM!='' and T_IV_SALESIC.F_KD_TEXT1=''";
 
             // Copies the courier number and courier company name from waybills whose source is
-            // IV_SALESOC into sales invoices whose F_KD_TEXT1 is still empty.
+            // IV_SALESOC or IV_SALESIC into sales invoices whose F_KD_TEXT1 is still empty.
             DataSet ds4 = DBUtils.ExecuteDataSet(ctx, sql4);
             if (ds4.Tables[0].Rows.Count > 0)
             {
                 string sql2 = @"/*dialect*/UPDATE T_IV_SALESIC set F_KD_TEXT1=FKUAIDINUM,F_KD_TEXT2=T_BD_KD100LOGISTICSCOM.fname from T_SAL_KUAIDIBILL 
 left join T_BD_KD100LOGISTICSCOM on T_BD_KD100LOGISTICSCOM.fid=T_SAL_KUAIDIBILL.FKUAIDICOMPANY 
 left join T_IV_SALESIC on T_IV_SALESIC.fid=T_SAL_KUAIDIBILL.FSOURCEORDERID
-where (T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESOC' or T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESOC') and FKUAIDINUM!='' and T_IV_SALESIC.F_KD_TEXT1=''";
+where (T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESOC' or T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESIC') and FKUAIDINUM!='' and T_IV_SALESIC.F_KD_TEXT1=''";
 
                 DynamicObjectCollection re = DBUtils.ExecuteDynamicObject(ctx, sql2);
             }
@@ -104,11 +104,11 @@ where (T_SAL_KUAIDIBILL.FSOURCEBILL='SAL_OUTSTOCK') and FKUAIDINUM!='' and T_SAL
             DataSet ds5 = DBUtils.ExecuteDataSet(ctx, sql5);
 
 
-            K3CloudApiClient client = new K3CloudApiClient("http://erp-server.example/K3Cloud/");
+            K3CloudApiClient client = new K3CloudApiClient("https://erp-server.example/K3Cloud/");
 
-            // Logs in through the Web API with locale 2052. When the login fails, no tracking rows
-            // are written.
-            var loginResult = client.ValidateLogin(ctx.DBId, "Administrator", "<password>", 2052);
+            // Logs in through the Web API with locale 2052 and the password of the ERP_API_PASSWORD
+            // setting. When the login fails, no tracking rows are written.
+            var loginResult = client.ValidateLogin(ctx.DBId, "Administrator", Environment.GetEnvironmentVariable("ERP_API_PASSWORD"), 2052);
             var resultJson = JObject.Parse(loginResult);
             int loginResultType = resultJson["LoginResultType"].Value<int>();//1代表成功
             if (loginResultType == 1)

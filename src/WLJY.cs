@@ -67,9 +67,8 @@ namespace WelteTra
             }
             catch (Exception)
             {
-
-
-
+                // A failed update is shown to the user, not dropped.
+                throw;
             }
 
         }

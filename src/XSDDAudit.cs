@@ -39,9 +39,10 @@ namespace WelteTra
             base.AfterExecuteOperationTransaction(e);
             try
             {
-                K3CloudApiClient client = new K3CloudApiClient("http://erp.example/K3Cloud/");
-                // One login serves every approved order in this batch.
-                string sResult = client.ValidateLogin(base.Context.DBId, "Administrator", "<password>", 2052);
+                K3CloudApiClient client = new K3CloudApiClient("https://erp.example/K3Cloud/");
+                // One login, with the password of the ERP_API_PASSWORD setting, serves every
+                // approved order in this batch.
+                string sResult = client.ValidateLogin(base.Context.DBId, "Administrator", Environment.GetEnvironmentVariable("ERP_API_PASSWORD"), 2052);
                 // Every push below runs only when this equals 1. For any other result nothing is
                 // pushed, and the message can stay empty.
                 int iLoginResuleType = int.Parse(JObject.Parse(sResult)["LoginResultType"].Value<int>().ToString());
@@ -220,11 +221,12 @@ where T_BD_MATERIAL.fnumber=@fnumber and T_SAL_ORDEr.fid =@fid";
                                     // found through its link row, whose FSID holds the sales line
                                     // id.
                                     var ar1 = mo.Split(',');
+                                    bool saved = false;
                                     foreach (var k in ar1)
                                     {
                                         string k1 = k;
-                                        // A piece that fails is skipped and the rest still run.
-                                        // Nothing about the failure goes into the message.
+                                        // A piece that fails is told in the message and the rest
+                                        // still run.
                                         try
                                         {
                                             var r = k1.Split(';');
@@ -242,17 +244,26 @@ where T_PUR_REQENTRY.fid in (select fid from T_PUR_Requisition where fid=@fid) a
                                                 string s1 = jo1["Result"]["ResponseStatus"]["IsSuccess"].ToString();
                                                 if (s1 == "True")
                                                 {
-                                                    // The requisition's status is set to 'C' in the
-                                                    // table after each successful quantity save.
-                                                    string Sql = "/*dialect*/UPDATE T_PUR_Requisition set FDOCUMENTSTATUS='C'" + "" + " where fid=@fid";
-                                                    DynamicObjectCollection result5 = DBUtils.ExecuteDynamicObject(this.Context, Sql, null, null, CommandType.Text, new SqlParam("@fid", KDDbType.String, fid));
+                                                    saved = true;
+                                                }
+                                                else
+                                                {
+                                                    sSuccessNumber = sSuccessNumber + "采购申请单数量保存失败," + jo1["Result"]["ResponseStatus"]["Errors"].ToString();
                                                 }
                                             }
                                         }
                                         catch (Exception ex)
                                         {
-
+                                            sSuccessNumber = sSuccessNumber + "采购申请单数量保存失败," + ex.Message;
                                         }
+                                    }
+                                    // The requisition's status is set to 'C' in the table once the
+                                    // quantity saves are done, if one of them succeeded, so that no
+                                    // save meets an approved bill.
+                                    if (saved)
+                                    {
+                                        string Sql = "/*dialect*/UPDATE T_PUR_Requisition set FDOCUMENTSTATUS='C'" + "" + " where fid=@fid";
+                                        DynamicObjectCollection result5 = DBUtils.ExecuteDynamicObject(this.Context, Sql, null, null, CommandType.Text, new SqlParam("@fid", KDDbType.String, fid));
                                     }
 
                                 }
@@ -364,11 +375,16 @@ where T_PRD_MOENTRY.fid in (select fid from T_PRD_MO where fbillno=@billno) and 
                                                 // Only the quantity is saved. Unlike requisitions,
                                                 // no status is written here.
                                                 var Result1 = client.Save("PRD_MO", "{\"Creator\": \"\",\"IsDeleteEntry\":\"false\",\"Model\":{\"FID\":\"" + result10.Tables[0].Rows[0]["fid"].ToString() + "\",\"FEntity\": [{\"FEntryID\": \"" + result10.Tables[0].Rows[0]["FENTRYID"].ToString() + "\",\"FQty\": \"" + r[1].ToString() + "\"}]}}");
+                                                JObject jo1 = (JObject)JsonConvert.DeserializeObject(Result1);
+                                                if (jo1["Result"]["ResponseStatus"]["IsSuccess"].ToString() != "True")
+                                                {
+                                                    sSuccessNumber = sSuccessNumber + "生产订单数量保存失败," + jo1["Result"]["ResponseStatus"]["Errors"].ToString();
+                                                }
                                             }
                                         }
                                         catch (Exception ex)
                                         {
-
+                                            sSuccessNumber = sSuccessNumber + "生产订单数量保存失败," + ex.Message;
                                         }
                                     }
                                 }

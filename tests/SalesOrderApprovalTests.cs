@@ -92,6 +92,23 @@ namespace Tests
             Assert.StartsWith("message: 发货通知单下推失败,", Db.Output.Single(l => l.StartsWith("message: ")));
             Assert.Contains("push refused", string.Join("\n", Db.Output));
 
+            // A refused quantity save is told in the message, for a requisition (push 2) and for a
+            // production order (push 3, P01 covered again).
+            Db.Insert("T_PUR_REQUISITION", "FID,FDOCUMENTSTATUS", 2, "A");
+            Db.Insert("T_PUR_REQENTRY", "FENTRYID,FID", 21, 2);
+            Db.Insert("T_PUR_REQENTRY_LK", "FENTRYID,FSID", 21, 11);
+            Db.Insert("T_PRD_MO", "FID,FBILLNO", 3, "BILL000002");
+            Db.Insert("T_PRD_MOENTRY", "FENTRYID,FID", 31, 3);
+            Db.Insert("T_PRD_MOENTRY_LK", "FENTRYID,FSID", 31, 13);
+            Db.Scalar("update T_STK_INVENTORY set FBASEQTY = $1 where FID = 62", 4m);
+            foreach (decimal stockOfP01 in new[] { 9m, 20m })
+            {
+                Db.Scalar("update T_STK_INVENTORY set FBASEQTY = $1 where FID = 61", stockOfP01);
+                K3CloudApiClient.FailNext = "Save";
+                Db.Run("XSDDAudit", "Id=1", "Date=2024-01-10");
+                Assert.Contains(stockOfP01 == 9m ? "采购申请单数量保存失败," : "生产订单数量保存失败,", Db.Output.Single(l => l.StartsWith("message: ")));
+            }
+
             // A refused login pushes nothing.
             K3CloudApiClient.FailNext = "ValidateLogin";
             Db.Run("XSDDAudit", "Id=1", "Date=2024-01-10");

@@ -42,6 +42,8 @@ namespace Tests
                 Db.Run("GetDzmd", "FSourceOrderNO=NONE", "FKuaidiCompany=shunfeng", "BarItemKey=tbButtonts"));
             Assert.Equal(new[] { "row: FSourceOrderNO=XSCK001", "row: FKuaidiCompany=shunfeng" },
                 Db.Run("GetDzmd", "FSourceOrderNO=XSCK001", "FKuaidiCompany=shunfeng", "BarItemKey=tbOther"));
+            // No row selected: nothing is done.
+            Assert.Empty(Db.Run("GetDzmd", "BarItemKey=tbButtonts"));
         }
     }
 }
