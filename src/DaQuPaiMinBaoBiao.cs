@@ -148,9 +148,10 @@ where type='p' AND number <= DATEDIFF(month,@FDate,@FDate1) ";
                         // sales documents of that month. It joins the region's summed target and
                         // that month's returns on the region key. In this block cost and gross
                         // profit are net of returns: cost minus the return cost TuihuoCB, profit
-                        // minus the return amount. When the target is null or zero the completion
-                        // rate is 0, so there is no divide by zero. Example: sales 120000, returns
-                        // 20000 and target 80000 give (120000-20000)/80000*100 = 125.00. The month
+                        // minus the return amount plus the return cost. When the target is null or
+                        // zero the completion rate is 0, so there is no divide by zero. Example:
+                        // sales 120000, returns 20000 and target 80000 give
+                        // (120000-20000)/80000*100 = 125.00. The month
                         // filter and the FDate..FDate1 filter both apply, so the first and last
                         // months only count the days inside the range. Cost uses the material
                         // decimal × 1.16 × cost price × quantity for groups whose number starts
@@ -181,7 +182,7 @@ where type='p' AND number <= DATEDIFF(month,@FDate,@FDate1) ";
                                     DaQuMinChen,
                                     XiaoShouEr,
                                     XiaoShouChenBen,
-                                    MaoLi-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end) MaoLi,
+                                    MaoLi+(case when TuihuoCB is null then 0 else  TuihuoCB end)-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end) MaoLi,
                                     XiaoShouZhiBiao,
                                     DaQuNeiMa1,
                                     TuiHuoJinEr,
@@ -255,8 +256,8 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
                                     union all ";
                     }
                 }
-                // An empty unionSql means no months were listed. insertSql then stays empty, yet
-                // it is still executed below and the temp table is never created.
+                // An empty unionSql means no months were listed. insertSql then stays empty, is
+                // not executed below, and no temp table is created.
                 if (unionSql != "")
                 {
                     //去掉最后一个UNION ALL
@@ -277,7 +278,10 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
                             order by DaQuMinChen,YueFeng ";
                 }
                 //执行sql语句生成临时表
-                DBUtils.Execute(Context, insertSql, sqlParams);
+                if (insertSql != "")
+                {
+                    DBUtils.Execute(Context, insertSql, sqlParams);
+                }
             }
             catch (Exception exc)
             {
@@ -311,8 +315,7 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
             DynamicObject customFilter = filter.FilterParameter.CustomFilter;
             string startDate = customFilter["FDate"].ToString();
             string FDate1 = customFilter["FDate1"].ToString();
-            // daqu is always empty here, so the header rate covers every region even when the grid
-            // is filtered to some.
+            // The picked regions narrow the header rate as they narrow the grid.
             var daqu = "";
             var content = string.Empty;
 
@@ -321,6 +324,18 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
                 new SqlParam("@FDate", KDDbType.String, startDate),
                 new SqlParam("@FDate1", KDDbType.String, FDate1)
             };
+            if (((DynamicObjectCollection)(filter.FilterParameter.CustomFilter["F_PAEZ_DaQu"])).Count > 0)
+            {
+                int daquIndex = 0;
+                foreach (DynamicObject dynamicObject in ((DynamicObjectCollection)(filter.FilterParameter.CustomFilter["F_PAEZ_DaQu"])))
+                {
+                    string paramName = "@DaQu" + daquIndex;
+                    daquIndex++;
+                    sqlParams.Add(new SqlParam(paramName, KDDbType.String, Convert.ToString(dynamicObject["F_PAEZ_DaQu_Id"])));
+                    daqu += paramName + ",";
+                }
+                daqu = " and DaQuNeiMa in (" + daqu.Substring(0, daqu.Length - 1) + ")";
+            }
 
             var getYearMonth_sql = $@"/*dialect*/
 select convert(varchar(7),DATEADD(month,number,@FDate),120) AS Year_Month  
@@ -336,10 +351,9 @@ where type='p' AND number <= DATEDIFF(month,@FDate,@FDate1) ";
                 {
                     Year_Month = dataSet1.Tables[0].Rows[j][0].ToString();
                     // This month block differs from the one used for the grid. Cost and profit are
-                    // not reduced by returns, and returns carry only the amount. The completion
-                    // rate has no zero-target guard. The outer query below reads only
-                    // XiaoShouZhiBiao and ZuiZhongXiaoShouEr, so only target and net sales affect
-                    // the header.
+                    // not reduced by returns, and returns carry only the amount. The outer query
+                    // below reads only XiaoShouZhiBiao and ZuiZhongXiaoShouEr, so only target and
+                    // net sales affect the header.
                     unionSql += $@"/*dialect*/
                                     select 
                                     YueFeng,
@@ -353,7 +367,8 @@ where type='p' AND number <= DATEDIFF(month,@FDate,@FDate1) ";
                                     case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end as TuiHuoJinEr,
                                     DaQuNeiMa2,
                                     XiaoShouEr -  (case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end) as ZuiZhongXiaoShouEr,
-                                    cast(round(((XiaoShouEr-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end))/XiaoShouZhiBiao)*100,100)  as  numeric(38,2))  XiaoShouZhiBiaoWanChenLv 
+                                    case when XiaoShouZhiBiao is null or XiaoShouZhiBiao=0 then 0 else 
+                                    cast(round(((XiaoShouEr-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end))/XiaoShouZhiBiao)*100,100)  as  numeric(38,2)) end XiaoShouZhiBiaoWanChenLv 
                                     from (
                                     select 
                                     YueFeng,
@@ -453,12 +468,13 @@ where type='p' AND number <= DATEDIFF(month,@FDate,@FDate1) ";
                                 and  DaQuMinChen is not null   and DaQuMinChen <> '' 
                                 {daqu} ) table9";
             }
-            // With no months listed, content is empty. The Rows[0] read below then has no result
-            // to read.
-            DataSet Par = DBUtils.ExecuteDataSet(base.Context, content, sqlParams);
+            // With no months listed, content is empty and no rate title is added.
+            if (content != "")
+            {
+                DataSet Par = DBUtils.ExecuteDataSet(base.Context, content, sqlParams);
+                reportTitles.AddTitle("F_PAEZ_Text", Par.Tables[0].Rows[0][0].ToString());
+            }
             #endregion
-
-            reportTitles.AddTitle("F_PAEZ_Text", Par.Tables[0].Rows[0][0].ToString());
             return reportTitles;
         }
 

@@ -111,7 +111,7 @@ case when sum(XSDD.FALLAMOUNTf) is null or sum(XSDD.FALLAMOUNT) is null then cas
 cast(round((case when sum(XSDD.FALLAMOUNTf) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNTf)*-1,100) as  numeric(38,0)) end)/((case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNT),100) as  numeric(38,0)) end)+(case when sum(XSDD.FALLAMOUNTf) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNTf)*-1,100) as  numeric(38,0)) end))*100,100) as  numeric(38,2)) end THBL,
                 case when sum(XSDD.FCB) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FCB),100) as  numeric(38,0))  end  XiaoShouChenBen,
                  cast(round(((case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else sum(XSDD.FALLAMOUNT) end)),100) as  numeric(38,0))- cast(round( (case when sum(XSDD.FCB) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FCB),100) as  numeric(38,0))  end),100) as  numeric(38,0)) MaoLi,
-cast(round((case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNT),100) as  numeric(38,0)) end)/sum(PAEZ_t_Cust_Entry100055.F_PAEZ_DANYUEZHIBIAO)*100,100) as  numeric(38,0)) WanChenlv,0 FAMOUNTDIGITS,{4} into {0}
+case when sum(PAEZ_t_Cust_Entry100055.F_PAEZ_DANYUEZHIBIAO)=0 then cast(round(0,100) as  numeric(38,0)) else cast(round((case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNT),100) as  numeric(38,0)) end)/sum(PAEZ_t_Cust_Entry100055.F_PAEZ_DANYUEZHIBIAO)*100,100) as  numeric(38,0)) end WanChenlv,0 FAMOUNTDIGITS,{4} into {0}
                  from PAEZ_t_Cust_Entry100055
                 left join PAEZ_t_Cust_Entry100054 on PAEZ_t_Cust_Entry100054.FID=PAEZ_t_Cust_Entry100055.FID
                 left join T_BAS_ASSISTANTDATAENTRY_L DanXuanFuZhuZiLiao on DanXuanFuZhuZiLiao.FENTRYID =PAEZ_t_Cust_Entry100055.F_PAEZ_DAQU
@@ -205,16 +205,16 @@ left join T_BD_DEPARTMENT_L  on T_BD_DEPARTMENT_L.FDEPTID=T_BD_DEPARTMENT.FDEPTI
 
             // Unlike the table query, this rate subtracts sales returns from order amounts before
             // dividing by the summed target, so it need not equal the total of the per-row rates.
-            string sql = string.Format(@"/*dialect*/select cast(round(((case when sum(XSDD.FALLAMOUNT) is null then 0 else sum(XSDD.FALLAMOUNT) end)-(case when sum(TH.FALLAMOUNT) is null then 0 else sum(TH.FALLAMOUNT) end))/sum(PAEZ_t_Cust_Entry100055.F_PAEZ_DANYUEZHIBIAO)*100,100) as  numeric(38,0)) WanChenlv from PAEZ_t_Cust_Entry100055
+            string sql = string.Format(@"/*dialect*/select case when sum(PAEZ_t_Cust_Entry100055.F_PAEZ_DANYUEZHIBIAO)=0 then cast(round(0,100) as  numeric(38,0)) else cast(round(((case when sum(XSDD.FALLAMOUNT) is null then 0 else sum(XSDD.FALLAMOUNT) end)-(case when sum(TH.FALLAMOUNT) is null then 0 else sum(TH.FALLAMOUNT) end))/sum(PAEZ_t_Cust_Entry100055.F_PAEZ_DANYUEZHIBIAO)*100,100) as  numeric(38,0)) end WanChenlv from PAEZ_t_Cust_Entry100055
 left join PAEZ_t_Cust_Entry100054 on PAEZ_t_Cust_Entry100054.FID=PAEZ_t_Cust_Entry100055.FID
 left join T_BAS_ASSISTANTDATAENTRY_L DanXuanFuZhuZiLiao on DanXuanFuZhuZiLiao.FENTRYID =PAEZ_t_Cust_Entry100055.F_PAEZ_DAQU
-left join (select sum(T_BD_MATERIAL.F_kd_Decimal1*T_SAL_ORDERENTRY.FQTY) FCB,sum(T_SAL_ORDERENTRY_F.FALLAMOUNT_LC) FALLAMOUNT,DanXuanFuZhuZiLiao.FDATAVALUE fdq,t1.FDATAVALUE fqy,CONVERT(varchar(7),T_SAL_ORDER.FDATE,120) fdate from T_SAL_ORDERENTRY 
+left join (select sum(T_BD_MATERIAL.F_kd_Decimal1*T_SAL_ORDERENTRY.FQTY) FCB,sum(T_SAL_ORDERENTRY_F.FALLAMOUNT_LC) FALLAMOUNT,DanXuanFuZhuZiLiao.FDATAVALUE fdq,CONVERT(varchar(7),T_SAL_ORDER.FDATE,120) fdate from T_SAL_ORDERENTRY 
 left join T_SAL_ORDER on T_SAL_ORDER.FID=T_SAL_ORDERENTRY.FID 
 left join T_SAL_ORDERENTRY_F on T_SAL_ORDERENTRY_F.FENTRYID=T_SAL_ORDERENTRY.FENTRYID 
 left join T_BAS_ASSISTANTDATAENTRY_L DanXuanFuZhuZiLiao on DanXuanFuZhuZiLiao.FENTRYID =T_SAL_ORDER.F_kd_Assistant
 left join T_BAS_ASSISTANTDATAENTRY_L t1  on t1.FENTRYID =T_SAL_ORDER.F_kd_Assistant11
 left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_SAL_ORDERENTRY.FMATERIALID
-where T_SAL_ORDER.FDATE>='{1}' and T_SAL_ORDER.FDATE<='{2}' and T_SAL_ORDER.FDOCUMENTSTATUS='C'  group by DanXuanFuZhuZiLiao.FDATAVALUE,t1.FDATAVALUE,CONVERT(varchar(7),T_SAL_ORDER.FDATE,120)
+where T_SAL_ORDER.FDATE>='{1}' and T_SAL_ORDER.FDATE<='{2}' and T_SAL_ORDER.FDOCUMENTSTATUS='C'  group by DanXuanFuZhuZiLiao.FDATAVALUE,CONVERT(varchar(7),T_SAL_ORDER.FDATE,120)
 ) XSDD on XSDD.fdq=DanXuanFuZhuZiLiao.FDATAVALUE and CONVERT(varchar(7),PAEZ_t_Cust_Entry100054.F_DATEMM,120)=XSDD.fdate
 left join (select sum(T_BD_MATERIAL.F_kd_Decimal1*T_SAL_RETURNSTOCKENTRY.FMUSTQTY) FCB,sum(T_SAL_RETURNSTOCKENTRY_F.FALLAMOUNT_LC) FALLAMOUNT,DanXuanFuZhuZiLiao.FDATAVALUE fdq,CONVERT(varchar(7),T_SAL_RETURNSTOCK.FDATE,120) fdate from T_SAL_RETURNSTOCKENTRY
 left join T_SAL_RETURNSTOCKENTRY_F on T_SAL_RETURNSTOCKENTRY_F.FENTRYID=T_SAL_RETURNSTOCKENTRY.FENTRYID

@@ -119,7 +119,7 @@ on YG_TI.FID=YG.FID
                 {
 
                     sql1 = $@"/*dialect*/
-select XiaoShouYuanName,sum(XiaoShouZhiBiao) XiaoShouZhiBiao,sum(XiaoShouEr) XiaoShouEr,sum(XiaoShouErf) XiaoShouErf,case when sum(BL)=0 or sum(XiaoShouErf) =0 then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XiaoShouErf)/sum(BL)*100,100) as  numeric(38,2)) end THBL,sum(XiaoShouChenBen) XiaoShouChenBen,sum(XiaoShouEr)-sum(XiaoShouChenBen) MaoLi,cast(round(sum(XiaoShouEr)/sum(XiaoShouZhiBiao)*100,100) as  numeric(38,0)) WanChenlv,2 FAMOUNTDIGITS,{this.KSQL_SEQ} into {tableName} from
+select XiaoShouYuanName,sum(XiaoShouZhiBiao) XiaoShouZhiBiao,sum(XiaoShouEr) XiaoShouEr,sum(XiaoShouErf) XiaoShouErf,case when sum(BL)=0 or sum(XiaoShouErf) =0 then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XiaoShouErf)/sum(BL)*100,100) as  numeric(38,2)) end THBL,sum(XiaoShouChenBen) XiaoShouChenBen,sum(XiaoShouEr)-sum(XiaoShouChenBen) MaoLi,case when sum(XiaoShouZhiBiao)=0 then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XiaoShouEr)/sum(XiaoShouZhiBiao)*100,100) as  numeric(38,0)) end WanChenlv,2 FAMOUNTDIGITS,{this.KSQL_SEQ} into {tableName} from
 (select T_HR_EMPINFO_L.FNAME XiaoShouYuanName,cast(round((PAEZ_t_Cust_Entry100013.F_PAEZ_DANYUEZHIBIAO),100) as  numeric(38,0)) XiaoShouZhiBiao,CONVERT(varchar(7),PAEZ_t_Cust_Entry100012.F_DATEMM,120) fdd,
 case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNT),100) as  numeric(38,0)) end  XiaoShouEr,
 case when sum(XSDD.FALLAMOUNTf) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNTf)*-1,100) as  numeric(38,0)) end  XiaoShouErf,
@@ -150,7 +150,7 @@ where F_DATEMM>='{oneTime}' and F_DATEMM<='{twoTime}' and T_ORG_POST_L.FLOCALEID
                 else
                 {
                     sql1 = $@"/*dialect*/
-select XiaoShouYuanName,sum(XiaoShouZhiBiao) XiaoShouZhiBiao,sum(XiaoShouEr) XiaoShouEr,sum(XiaoShouErf) XiaoShouErf,case when sum(BL)=0 or sum(XiaoShouErf) =0 then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XiaoShouErf)/sum(BL)*100,100) as  numeric(38,2)) end THBL,sum(XiaoShouChenBen) XiaoShouChenBen,sum(XiaoShouEr)-sum(XiaoShouChenBen) MaoLi,cast(round(sum(XiaoShouEr)/sum(XiaoShouZhiBiao)*100,100) as  numeric(38,0)) WanChenlv,2 FAMOUNTDIGITS,{this.KSQL_SEQ} into {tableName} from
+select XiaoShouYuanName,sum(XiaoShouZhiBiao) XiaoShouZhiBiao,sum(XiaoShouEr) XiaoShouEr,sum(XiaoShouErf) XiaoShouErf,case when sum(BL)=0 or sum(XiaoShouErf) =0 then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XiaoShouErf)/sum(BL)*100,100) as  numeric(38,2)) end THBL,sum(XiaoShouChenBen) XiaoShouChenBen,sum(XiaoShouEr)-sum(XiaoShouChenBen) MaoLi,case when sum(XiaoShouZhiBiao)=0 then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XiaoShouEr)/sum(XiaoShouZhiBiao)*100,100) as  numeric(38,0)) end WanChenlv,2 FAMOUNTDIGITS,{this.KSQL_SEQ} into {tableName} from
 (select T_HR_EMPINFO_L.FNAME XiaoShouYuanName,cast(round((PAEZ_t_Cust_Entry100013.F_PAEZ_DANYUEZHIBIAO),100) as  numeric(38,0)) XiaoShouZhiBiao,CONVERT(varchar(7),PAEZ_t_Cust_Entry100012.F_DATEMM,120) fdd,
 case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNT),100) as  numeric(38,0)) end  XiaoShouEr,
 case when sum(XSDD.FALLAMOUNTf) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNTf)*-1,100) as  numeric(38,0)) end  XiaoShouErf,
@@ -233,7 +233,7 @@ on YG_TI.FID=YG.FID
 				where XSY.fid = '{fo["F_PAEZ_XiaoShouYuan_Id"].ToString().Replace("'", "''")}'
 										)";
             }
-            string sql3 = $@"/*dialect*/select cast(round(((case when sum(XSDD.FALLAMOUNT) is null then 0 else sum(XSDD.FALLAMOUNT) end)-(case when sum(TH.FALLAMOUNT) is null then 0 else sum(TH.FALLAMOUNT) end))/sum(PAEZ_t_Cust_Entry100013.F_PAEZ_DANYUEZHIBIAO)*100,100) as  numeric(38,0)) WanChenlv from PAEZ_t_Cust_Entry100013
+            string sql3 = $@"/*dialect*/select case when sum(PAEZ_t_Cust_Entry100013.F_PAEZ_DANYUEZHIBIAO)=0 then cast(round(0,100) as  numeric(38,0)) else cast(round(((case when sum(XSDD.FALLAMOUNT) is null then 0 else sum(XSDD.FALLAMOUNT) end)-(case when sum(TH.FALLAMOUNT) is null then 0 else sum(TH.FALLAMOUNT) end))/sum(PAEZ_t_Cust_Entry100013.F_PAEZ_DANYUEZHIBIAO)*100,100) as  numeric(38,0)) end WanChenlv from PAEZ_t_Cust_Entry100013
 left join PAEZ_t_Cust_Entry100012 on PAEZ_t_Cust_Entry100012.FID=PAEZ_t_Cust_Entry100013.FID
 left join V_BD_SALESMAN on V_BD_SALESMAN.fid=PAEZ_t_Cust_Entry100013.F_PAEZ_XIAOSHOURENYUAN
 left join T_BD_STAFF on T_BD_STAFF.FSTAFFID=V_BD_SALESMAN.FSTAFFID
@@ -260,7 +260,7 @@ left join T_HR_EMPINFO_L on T_HR_EMPINFO_L.FID=T_HR_EMPINFO.FID and T_HR_EMPINFO
 left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_SAL_RETURNSTOCKENTRY.FMATERIALID
 where T_SAL_RETURNSTOCK.FDATE>='{oneTime}' and T_SAL_RETURNSTOCK.FDATE<='{twoTime}' and T_SAL_RETURNSTOCK.FDOCUMENTSTATUS='C' group by T_HR_EMPINFO_L.FNAME,CONVERT(varchar(7),T_SAL_RETURNSTOCK.FDATE,120)) TH on 
 TH.FNAME=T_HR_EMPINFO_L.FNAME and CONVERT(varchar(7),PAEZ_t_Cust_Entry100012.F_DATEMM,120)=TH.fdate
-where F_DATEMM>='{oneTime}' and F_DATEMM<='{twoTime}' and T_ORG_POST_L.FLOCALEID=2052 and T_ORG_POST_L.FNAME!='省区经理' and T_ORG_POST_L.FNAME!='大区经理' and T_ORG_POST_L.FNAME!='区域总监' and T_ORG_POST_L.FNAME!='销售总监' {XiaoShouYuanId} ";
+where F_DATEMM>='{oneTime}' and F_DATEMM<='{twoTime}' and T_ORG_POST_L.FLOCALEID=2052 and T_ORG_POST_L.FNAME!='省区经理' and T_ORG_POST_L.FNAME!='大区经理' and T_ORG_POST_L.FNAME!='大区副经理' and T_ORG_POST_L.FNAME!='区域总监' and T_ORG_POST_L.FNAME!='销售总监' {XiaoShouYuanId} ";
             DataSet ds1 = DBUtils.ExecuteDataSet(this.Context, sql3);
             reportTitles.AddTitle("F_PAEZ_Text", ds1.Tables[0].Rows[0][0].ToString());
             return reportTitles;

@@ -253,8 +253,10 @@ where F_DATEMM>='{1}' and F_DATEMM<='{2}' {3} {5}  group by T_HR_EMPINFO_L.FNAME
                 try
                 {
                     var sql = "";
-                    // The inner query gives one row per department and month. The outer query then
-                    // sums those rows per department, so each monthly target is counted once. The
+                    // The inner query gives one row per target row and month, with the department's
+                    // sales of that month. The middle query sums the targets per department and
+                    // month and takes those sales once, and the outer query sums the months per
+                    // department, so each target and each sale is counted once. The
                     // inner XSDD subquery also groups by FALLAMOUNT_LC, which puts negative
                     // amounts in their own rows. That lets FALLAMOUNTf collect only the negative
                     // (return) amounts. XiaoShouErf flips that sum to a positive number. BL is net
@@ -265,6 +267,7 @@ where F_DATEMM>='{1}' and F_DATEMM<='{2}' {3} {5}  group by T_HR_EMPINFO_L.FNAME
                     sql = string.Format(@"/*dialect*/
 select sqjl,sum(XiaoShouZhiBiao) XiaoShouZhiBiao,sum(XiaoShouEr) XiaoShouEr,sum(XiaoShouErf) XiaoShouErf,case when sum(BL)=0 or sum(XiaoShouErf) =0 then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XiaoShouErf)/sum(BL)*100,100) as  numeric(38,2)) end THBL,sum(XiaoShouChenBen) XiaoShouChenBen,sum(XiaoShouEr)-sum(XiaoShouChenBen) MaoLi,
 case when sum(XiaoShouZhiBiao)=0 then 0 else cast(round(sum(XiaoShouEr)/sum(XiaoShouZhiBiao)*100,100) as  numeric(38,0)) end WanChenlv,2 FAMOUNTDIGITS,{4} into {0} from
+(select sqjl,sum(XiaoShouZhiBiao) XiaoShouZhiBiao,fdd,max(XiaoShouEr) XiaoShouEr,max(XiaoShouErf) XiaoShouErf,max(BL) BL,max(XiaoShouChenBen) XiaoShouChenBen from
 (select T_BD_DEPARTMENT_L.FNAME sqjl,cast(round((kd_t_Cust_Entry100093.F_PAEZ_DANYUEZHIBIAO),100) as  numeric(38,0)) XiaoShouZhiBiao,CONVERT(varchar(7),kd_t_Cust_Entry100092.F_DATEMM,120) fdd,
 case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNT),100) as  numeric(38,0)) end  XiaoShouEr,
 case when sum(XSDD.FALLAMOUNTf) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNTf)*-1,100) as  numeric(38,0)) end  XiaoShouErf,
@@ -292,7 +295,7 @@ left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_SAL_ORDERENTRY.FMATERIALI
 where T_SAL_ORDER.FDATE>='{1}' and T_SAL_ORDER.FDATE<='{2}' and T_SAL_ORDER.FDOCUMENTSTATUS='C' and (T_SAL_ORDER.FCLOSESTATUS='A' or (T_SAL_ORDER.FCLOSESTATUS='B' and 
 T_SAL_ORDERENTRY.FMRPCLOSESTATUS='B')) and FMRPTERMINATESTATUS='A'  group by T_BD_DEPARTMENT_L.FNAME,CONVERT(varchar(7),T_SAL_ORDER.FDATE,120),T_SAL_ORDERENTRY_F.FALLAMOUNT_LC
 ) XSDD on XSDD.bm=T_BD_DEPARTMENT_L.FNAME and CONVERT(varchar(7),kd_t_Cust_Entry100092.F_DATEMM,120)=XSDD.fdate 
-where F_DATEMM>='{1}' and F_DATEMM<='{2}' {3} {5}  group by T_BD_DEPARTMENT_L.FNAME,kd_t_Cust_Entry100093.F_PAEZ_DANYUEZHIBIAO,CONVERT(varchar(7),kd_t_Cust_Entry100092.F_DATEMM,120) ) ad group by sqjl"
+where F_DATEMM>='{1}' and F_DATEMM<='{2}' {3} {5}  group by T_BD_DEPARTMENT_L.FNAME,kd_t_Cust_Entry100093.FENTRYID,kd_t_Cust_Entry100093.F_PAEZ_DANYUEZHIBIAO,CONVERT(varchar(7),kd_t_Cust_Entry100092.F_DATEMM,120) ) ad group by sqjl,fdd) md group by sqjl"
 
         , tableName, Date, Date1, "", KSQL_SEQ, jiank);
                     DBUtils.Execute(this.Context, sql);
@@ -395,14 +398,15 @@ T_SAL_ORDERENTRY.FMRPCLOSESTATUS='B')) and FMRPTERMINATESTATUS='A'  group by Dan
 
             #endregion
 
-            // This repeats the department query without grouping by department. It yields the
-            // completion rate across all departments: total sales divided by total targets, times
+            // This repeats the department query, with its middle query, without grouping by
+            // department. It yields the completion rate across all departments: total sales divided by total targets, times
             // 100, and 0 when the total target is 0.
             if (F_kd_CheckBox=="False")
             {
                 var sql = "";
                 sql = string.Format(@"/*dialect*/select 
 case when sum(XiaoShouZhiBiao)=0 then 0 else cast(round(sum(XiaoShouEr)/sum(XiaoShouZhiBiao)*100,100) as  numeric(38,0)) end WanChenlv from
+(select sum(XiaoShouZhiBiao) XiaoShouZhiBiao,max(XiaoShouEr) XiaoShouEr from
 (select T_BD_DEPARTMENT_L.FNAME sqjl,cast(round((kd_t_Cust_Entry100093.F_PAEZ_DANYUEZHIBIAO),100) as  numeric(38,0)) XiaoShouZhiBiao,CONVERT(varchar(7),kd_t_Cust_Entry100092.F_DATEMM,120) fdd,
 case when sum(XSDD.FALLAMOUNT) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNT),100) as  numeric(38,0)) end  XiaoShouEr,
 case when sum(XSDD.FALLAMOUNTf) is null then cast(round(0,100) as  numeric(38,0)) else cast(round(sum(XSDD.FALLAMOUNTf)*-1,100) as  numeric(38,0)) end  XiaoShouErf,
@@ -429,7 +433,7 @@ left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_SAL_ORDERENTRY.FMATERIALI
 where T_SAL_ORDER.FDATE>='{1}' and T_SAL_ORDER.FDATE<='{2}' and T_SAL_ORDER.FDOCUMENTSTATUS='C' and (T_SAL_ORDER.FCLOSESTATUS='A' or (T_SAL_ORDER.FCLOSESTATUS='B' and 
 T_SAL_ORDERENTRY.FMRPCLOSESTATUS='B')) and FMRPTERMINATESTATUS='A'  group by T_BD_DEPARTMENT_L.FNAME,CONVERT(varchar(7),T_SAL_ORDER.FDATE,120),T_SAL_ORDERENTRY_F.FALLAMOUNT_LC
 ) XSDD on XSDD.bm=T_BD_DEPARTMENT_L.FNAME and CONVERT(varchar(7),kd_t_Cust_Entry100092.F_DATEMM,120)=XSDD.fdate 
-where F_DATEMM>='{1}' and F_DATEMM<='{2}' {4}  group by T_BD_DEPARTMENT_L.FNAME,kd_t_Cust_Entry100093.F_PAEZ_DANYUEZHIBIAO,CONVERT(varchar(7),kd_t_Cust_Entry100092.F_DATEMM,120) ) ad"
+where F_DATEMM>='{1}' and F_DATEMM<='{2}' {4}  group by T_BD_DEPARTMENT_L.FNAME,kd_t_Cust_Entry100093.FENTRYID,kd_t_Cust_Entry100093.F_PAEZ_DANYUEZHIBIAO,CONVERT(varchar(7),kd_t_Cust_Entry100092.F_DATEMM,120) ) ad group by sqjl,fdd) md"
 
         , 1, Date, Date1, KSQL_WHERE, jiank);
                 DataSet rt = DBUtils.ExecuteDataSet(this.Context, sql);

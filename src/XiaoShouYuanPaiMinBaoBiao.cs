@@ -124,7 +124,7 @@ where type='p' AND number <= DATEDIFF(month,'{StartTime}','{EndTime}') ";
                                         XiaoShouZhiBiao, 
                                         XiaoShouEr,
                                         XiaoShouChenBen-(case when TuihuoCB is null then 0 else  TuihuoCB end) XiaoShouChenBen,
-                                        XiaoShouEr - XiaoShouChenBen-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end) MaoLi, 
+                                        XiaoShouEr - (XiaoShouChenBen-(case when TuihuoCB is null then 0 else  TuihuoCB end))-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end) MaoLi, 
                                         case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end as TuiHuoJinEr, 
                                         case when XiaoShouZhiBiao is null or XiaoShouZhiBiao=0 then 0 else 
                                         cast(round(((XiaoShouEr-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end))/XiaoShouZhiBiao)*100,100) as  numeric(38,2)) end as WanChenlv
@@ -241,9 +241,12 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
 
                 }
 
-                // Runs the statement that creates and fills tableName. The framework reads report
-                // rows from that table afterwards.
-                DBUtils.Execute(Context, End_Month_Xiaoshou);
+                // Runs the statement that creates and fills tableName, when there is one. The
+                // framework reads report rows from that table afterwards.
+                if (End_Month_Xiaoshou != "")
+                {
+                    DBUtils.Execute(Context, End_Month_Xiaoshou);
+                }
             }
             catch (Exception ex)
             {
@@ -334,7 +337,8 @@ where type='p' AND number <= DATEDIFF(month,'{FilteStartTime}','{FilterEndTime}'
                                         XiaoShouChenBen,
                                         XiaoShouEr - XiaoShouChenBen MaoLi, 
                                         case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end as TuiHuoJinEr, 
-                                       cast(round(((XiaoShouEr-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end))/XiaoShouZhiBiao)*100,100) as  numeric(38,2)) as WanChenlv
+                                        case when XiaoShouZhiBiao is null or XiaoShouZhiBiao=0 then 0 else 
+                                       cast(round(((XiaoShouEr-(case when TuiHuoJinEr is null then 0 else  TuiHuoJinEr end))/XiaoShouZhiBiao)*100,100) as  numeric(38,2)) end as WanChenlv
                                         from(
                                         select    
                                         XiaoShouYuanName, 
@@ -433,7 +437,7 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
                                                             from (  
                                                             select *,
                                                             case 
-                                                            when XiaoShouZhiBiao = 0   then '100%' 
+                                                            when XiaoShouZhiBiao = 0   then 100 
                                                             when XiaoShouZhiBiao <> 0  then 
                                                             cast( ZuiZhongXiaoShouEr / XiaoShouZhiBiao * 100 as numeric(38,2))
                                                             end  as XiaoShouZhiBiaoWanChenLv

@@ -30,9 +30,6 @@ create function kd_datediff(part text, a timestamp, b timestamp) returns integer
                           + extract(month from b)::integer - extract(month from a)::integer
         when 'day' then b::date - a::date
     end $$;
--- A string literal among numeric CASE results: SQL Server converts it when that branch yields. plpgsql
--- and stable, so that it is neither folded while the query is planned nor kept from dropping an unused column.
-create function kd_to_numeric(x text) returns numeric language plpgsql stable as $$ begin return x::numeric; end $$;
 -- + between strings.
 create operator + (leftarg = text, rightarg = text, function = textcat);
 

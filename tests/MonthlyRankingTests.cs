@@ -55,11 +55,11 @@ namespace Tests
 
             Assert.Equal(new[]
             {
-                "DQ1 2024-01 800.00 1000.00 202.00 668.00 100.00 900.00 112.50",
+                "DQ1 2024-01 800.00 1000.00 202.00 698.00 100.00 900.00 112.50",
                 "DQ1 2024-02 400.00 500.00 150.00 350.00 0 500.00 125.00",
                 "DQ2 2024-01  300.00 60.00 240.00 0 300.00 0"
             }, Figures("daquneima"));
-            Assert.Contains("total: MaoLi=1258.00", Db.Output);
+            Assert.Contains("total: MaoLi=1288.00", Db.Output);
             Assert.Contains("title: F_PAEZ_Text=141.67%", Db.Output);
         }
 
@@ -70,7 +70,7 @@ namespace Tests
 
             Assert.Equal(new[]
             {
-                "张三 2024-01 800.00 1000.00 202.00 668.00 100.00 900.00 112.50",
+                "张三 2024-01 800.00 1000.00 202.00 698.00 100.00 900.00 112.50",
                 "张三 2024-02 400.00 500.00 150.00 350.00 0 500.00 125.00",
                 "李四 2024-01  300.00 60.00 240.00 0 300.00 0"
             }, Figures("xiaoshouyuanname"));
@@ -83,6 +83,8 @@ namespace Tests
         {
             Db.Run("DaQuPaiMinBaoBiao", Range.Append("F_PAEZ_DaQu=DQ2").ToArray());
             Assert.Equal(new[] { "DQ2" }, Db.Rows().Select(r => r["daquneima"]));
+            Db.Run("DaQuPaiMinBaoBiao", Range.Append("F_PAEZ_DaQu=DQ1").ToArray());
+            Assert.Contains("title: F_PAEZ_Text=116.67%", Db.Output);
 
             Db.Run("XiaoShouYuanPaiMinBaoBiao", Range.Append("F_PAEZ_XiaoShouYuan_Id=30").ToArray());
             Assert.Equal(new[] { "张三", "张三" }, Db.Rows().Select(r => r["xiaoshouyuanname"]));

@@ -61,6 +61,13 @@ namespace Tests
             Assert.Equal(new[] { "东区 1000 500 0 200 300 50", "北区 800 900 10.00 540 360 113" },
                 Figures("quyu", "xiaoshouzhibiao", "xiaoshouer", "thbl", "xiaoshouchenben", "maoli", "wanchenlv"));
             Assert.Contains("title: F_PAEZ_Text=75", Db.Output);
+
+            // An order of region DQ1 under a sub-region counts its target once in the title.
+            Db.Insert("T_SAL_ORDER", "FID,FDATE,FDOCUMENTSTATUS,FSALERID,F_kd_Assistant,F_kd_Assistant11", 4, new DateTime(2024, 1, 20), "C", 30, "DQ1", "P1");
+            Db.Insert("T_SAL_ORDERENTRY", "FENTRYID,FID,FQTY", 41, 4, 1m);
+            Db.Insert("T_SAL_ORDERENTRY_F", "FENTRYID,FALLAMOUNT_LC", 41, 450m);
+            Db.Run("NewDaQuPaiMinBaoBiao", Range);
+            Assert.Contains("title: F_PAEZ_Text=100", Db.Output);
         }
 
         [Fact]
@@ -100,10 +107,33 @@ namespace Tests
             Db.Run("Shengfenpaiminbiao", department.Append("F_kd_sqjl_Id=30").ToArray());
             Assert.Equal(new[] { "北区" }, Figures("sqjl"));
 
+            // A second salesperson of 北区 with a target of 200 adds to the target, not to the sales.
+            Db.Insert("V_BD_SALESMAN", "FID,FSTAFFID", 32, 42);
+            Db.Insert("T_BD_STAFF", "FSTAFFID", 42);
+            Db.Insert("T_BD_STAFFTEMP", "FSTAFFID,FDEPTID", 42, 1);
+            Db.Insert("kd_t_Cust_Entry100093", "FENTRYID,FID,F_PAEZ_SF,F_PAEZ_XIAOSHOURENYUAN,F_PAEZ_DANYUEZHIBIAO", 3, 1, "P1", 32, 200m);
+            Db.Run("Shengfenpaiminbiao", department);
+            Assert.Equal(new[] { "上海大区 1000 500 0 50", "北区 1000 900 10.00 90" }, Figures("sqjl", "xiaoshouzhibiao", "xiaoshouer", "thbl", "wanchenlv"));
+            Assert.Contains("title: F_PAEZ_Text=70", Db.Output);
+
             // Neither box: no columns and no rows.
             Db.Run("Shengfenpaiminbiao", Range.Concat(new[] { "F_kd_CheckBox=False", "F_kd_CheckBox1=False" }).ToArray());
             Assert.Contains("headers: ", Db.Output);
             Assert.Empty(Db.Rows());
+        }
+
+        [Fact]
+        public void ZeroTargetsGiveAZeroRate()
+        {
+            Db.Scalar("update PAEZ_t_Cust_Entry100055 set F_PAEZ_DANYUEZHIBIAO = 0");
+            Db.Scalar("update PAEZ_t_Cust_Entry100013 set F_PAEZ_DANYUEZHIBIAO = 0");
+            foreach (string[] run in new[] { new[] { "NewDaQuPaiMinBaoBiao" }, new[] { "NewXiaoShouYuanPaiMinBaoBiao", "UserId=7" }, new[] { "NewXiaoShouYuanPaiMinBaoBiao", "UserId=8" } })
+            {
+                Db.Run(run[0], Range.Concat(run.Skip(1)).ToArray());
+                Assert.NotEmpty(Db.Rows());
+                Assert.All(Db.Rows(), r => Assert.Equal("0", r["wanchenlv"]));
+                Assert.Contains("title: F_PAEZ_Text=0", Db.Output);
+            }
         }
 
         [Fact]

@@ -122,18 +122,14 @@ namespace Kingdee.BOS.App.Data
         /// <summary>Maps the SQL Server dialect that the plug-ins use onto PostgreSQL.</summary>
         private static string MapDialect(string sql)
         {
-            string text = OutsideLiterals(sql, part =>
+            return MapUpdateFrom(OutsideLiterals(sql, part =>
             {
                 part = Regex.Replace(part, @"\bCONVERT\s*\(\s*varchar\s*\(\s*(\d+)\s*\)\s*,", "kd_convert_varchar($1,", RegexOptions.IgnoreCase);
                 part = Regex.Replace(part, @"\bCONVERT\s*\(\s*datetime\s*,", "kd_convert_datetime(", RegexOptions.IgnoreCase);
                 part = Regex.Replace(part, @"\bDATEADD\s*\(\s*(\w+)\s*,", "kd_dateadd('$1',", RegexOptions.IgnoreCase);
                 part = Regex.Replace(part, @"\bDATEDIFF\s*\(\s*(\w+)\s*,", "kd_datediff('$1',", RegexOptions.IgnoreCase);
                 return Regex.Replace(part, @"\bmaster\.dbo\.spt_values\b", "spt_values", RegexOptions.IgnoreCase);
-            });
-            // A string literal result beside a numeric CASE result converts when that branch yields.
-            text = Regex.Replace(text, @"\bthen\s+('(?:[^']|'')*')(?=\s+(?:when\s+(?:(?!\bthen\b).)+?\bthen|else)\s+cast\s*\((?:(?!\bend\b).)*?\bas\s+numeric)",
-                "then kd_to_numeric($1)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            return MapUpdateFrom(text);
+            }));
         }
 
         /// <summary>
