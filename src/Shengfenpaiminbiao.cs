@@ -399,8 +399,8 @@ T_SAL_ORDERENTRY.FMRPCLOSESTATUS='B')) and FMRPTERMINATESTATUS='A'  group by Dan
             #endregion
 
             // This repeats the department query, with its middle query, without grouping by
-            // department. It yields the completion rate across all departments: total sales divided by total targets, times
-            // 100, and 0 when the total target is 0.
+            // department. It yields the completion rate across all departments: total sales
+            // divided by total targets, times 100, and 0 when the total target is 0.
             if (F_kd_CheckBox=="False")
             {
                 var sql = "";
