@@ -35,11 +35,11 @@ namespace WelteTra
                 {
                     return;
                 }
-                DynamicObjectCollection collection1 = this.View.Model.DataObject["FKuaidiEntity"] as Kingdee.BOS.Orm.DataEntity.DynamicObjectCollection;
+                DynamicObjectCollection rows = this.View.Model.DataObject["FKuaidiEntity"] as DynamicObjectCollection;
                 // The source order number is looked up as a sales outbound bill number and then as
                 // a sales invoice bill number, because a waybill can come from either document.
-                string ddh = collection1[selected[0]]["FSourceOrderNO"].ToString();
-                DynamicObject company = collection1[(selected[0])]["FKuaidiCompany"] as DynamicObject;
+                string ddh = rows[selected[0]]["FSourceOrderNO"].ToString();
+                DynamicObject company = rows[selected[0]]["FKuaidiCompany"] as DynamicObject;
                 string sql = @"/*dialect*/select T_BD_COMMONCONTACT_L.FNAME,T_BD_CUSTOMER_L.FNAME KH,T_SAL_OUTSTOCK.FSTOCKORGID,T_BD_CUSTLOCATION.FADDRESS,T_BD_COMMONCONTACT.FMOBILE,T_HR_EMPINFO_L.FNAME g,T_HR_EMPINFO.FMOBILE h from T_SAL_OUTSTOCK 
 left join T_BD_CUSTOMER_L on T_BD_CUSTOMER_L.FCUSTID=T_SAL_OUTSTOCK.FCUSTOMERID and T_BD_CUSTOMER_L.FLOCALEID=2052
 left join T_BD_CUSTLOCATION on T_SAL_OUTSTOCK.F_kd_Base1=T_BD_CUSTLOCATION.fentryid

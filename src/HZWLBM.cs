@@ -49,7 +49,7 @@ where T_PUR_ReceiveEntry.fid =@fid";
                     // The update is direct SQL, so it does not go through the bill model or its
                     // validation.
                     string sql2 = @"/*dialect*/UPDATE T_PUR_Receive set FNOTE=@note where fid=@fid";
-                    DynamicObjectCollection m = DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
+                    DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
                         new SqlParam("@note", KDDbType.String, FNOTE), new SqlParam("@fid", KDDbType.String, id));
                 }
 

@@ -49,7 +49,7 @@ where T_SAL_DELIVERYNOTICEENTRY.fid =@fid";
                     // Writes straight to the header table, so bill field logic and validation are not
                     // applied.
                     string sql2 = @"/*dialect*/UPDATE T_SAL_DELIVERYNOTICE set FNOTE=@note where fid=@fid";
-                    DynamicObjectCollection m = DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
+                    DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
                         new SqlParam("@note", KDDbType.String, FNOTE), new SqlParam("@fid", KDDbType.String, id));
                 }
 

@@ -33,7 +33,7 @@ namespace WelteTra
                 for (int i = 0; i < e.DataEntitys.Count(); i++)
                 {
                     string id = e.DataEntitys[i]["Id"].ToString();
-                    string FNOTE = "";
+                    string FWLFZBMHJ = "";
                     string sql = @"/*dialect*/select T_BD_MATERIALGROUP.fnumber from T_CRM_CONTRACTENTRY
 left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_CRM_CONTRACTENTRY.FMATERIALID
 left join T_BD_MATERIALGROUP on T_BD_MATERIAL.FMATERIALGROUP=T_BD_MATERIALGROUP.FID
@@ -44,7 +44,7 @@ where T_CRM_CONTRACTENTRY.fid =@fid";
                     {
                         // Lines in the same group repeat that group code, for example "G1;G1;G2;". A
                         // material with no group adds an empty entry followed by ";".
-                        FNOTE += ds.Tables[0].Rows[j]["fnumber"].ToString() + ";";
+                        FWLFZBMHJ += ds.Tables[0].Rows[j]["fnumber"].ToString() + ";";
                     }
 
                     // Writes straight to the contract header table, so bill field logic and validation
@@ -52,8 +52,8 @@ where T_CRM_CONTRACTENTRY.fid =@fid";
                     string sql2 = @"/*dialect*/UPDATE T_CRM_CONTRACT set FWLFZBMHJ=@note where fid=@fid";
 
 
-                    DynamicObjectCollection m = DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
-                        new SqlParam("@note", KDDbType.String, FNOTE), new SqlParam("@fid", KDDbType.String, id));
+                    DBUtils.ExecuteDynamicObject(this.Context, sql2, null, null, CommandType.Text,
+                        new SqlParam("@note", KDDbType.String, FWLFZBMHJ), new SqlParam("@fid", KDDbType.String, id));
                 }
 
             }

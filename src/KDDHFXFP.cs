@@ -28,12 +28,12 @@ namespace WelteTra
         {
             // Finds sales invoices that have no invoice number yet but whose first line links to a
             // tax invoice that has a number.
-            string sql = string.Format(@"/*dialect*/select T_IV_SALESIC.FINVOICENO,T_IV_GTINVOICE.FIVNUMBER,T_IV_SALESIC.fbillno from T_IV_SALESIC 
+            string sql = @"/*dialect*/select T_IV_SALESIC.FINVOICENO,T_IV_GTINVOICE.FIVNUMBER,T_IV_SALESIC.fbillno from T_IV_SALESIC 
 left join T_IV_SALESICentry on T_IV_SALESIC.fid=T_IV_SALESICentry.fid
 left join T_IV_GTINVOICEENTRY_LK on T_IV_SALESICentry.fentryid=T_IV_GTINVOICEENTRY_LK.fsid
 left join T_IV_GTINVOICEENTRY on T_IV_GTINVOICEENTRY.fentryid=T_IV_GTINVOICEENTRY_LK.fentryid
 left join T_IV_GTINVOICE on T_IV_GTINVOICE.fid=T_IV_GTINVOICEentry.fid
-where T_IV_SALESICentry.fseq=1 and T_IV_SALESIC.FINVOICENO='' and T_IV_GTINVOICE.FIVNUMBER!=''");
+where T_IV_SALESICentry.fseq=1 and T_IV_SALESIC.FINVOICENO='' and T_IV_GTINVOICE.FIVNUMBER!=''";
 
             // The select only acts as a check that matches exist. The update below repeats the
             // same joins and filter on its own.
@@ -42,18 +42,18 @@ where T_IV_SALESICentry.fseq=1 and T_IV_SALESIC.FINVOICENO='' and T_IV_GTINVOICE
             {
                 // Both the bill number and the invoice number are set to the tax invoice number,
                 // so the bill number changes for every matched invoice.
-                string sql2 = string.Format(@"/*dialect*/UPDATE T_IV_SALESIC set FBILLNO=T_IV_GTINVOICE.FIVNUMBER,FINVOICENO=T_IV_GTINVOICE.FIVNUMBER from T_IV_SALESIC 
+                string sql2 = @"/*dialect*/UPDATE T_IV_SALESIC set FBILLNO=T_IV_GTINVOICE.FIVNUMBER,FINVOICENO=T_IV_GTINVOICE.FIVNUMBER from T_IV_SALESIC 
 left join T_IV_SALESICentry on T_IV_SALESIC.fid=T_IV_SALESICentry.fid
 left join T_IV_GTINVOICEENTRY_LK on T_IV_SALESICentry.fentryid=T_IV_GTINVOICEENTRY_LK.fsid
 left join T_IV_GTINVOICEENTRY on T_IV_GTINVOICEENTRY.fentryid=T_IV_GTINVOICEENTRY_LK.fentryid
 left join T_IV_GTINVOICE on T_IV_GTINVOICE.fid=T_IV_GTINVOICEentry.fid
-where T_IV_SALESICentry.fseq=1 and T_IV_SALESIC.FINVOICENO='' and T_IV_GTINVOICE.FIVNUMBER!=''");
+where T_IV_SALESICentry.fseq=1 and T_IV_SALESIC.FINVOICENO='' and T_IV_GTINVOICE.FIVNUMBER!=''";
 
-                DynamicObjectCollection re = DBUtils.ExecuteDynamicObject(ctx, sql2);
+                DBUtils.ExecuteDynamicObject(ctx, sql2);
             }
             //应收单回填发票号
-            string sql3 = string.Format(@"/*dialect*/select a.FINVOICENO,t_AR_receivable.fbillno,FFPH from t_AR_receivable left join (select distinct FSRCBILLNO,FINVOICENO from T_IV_SALESICENTRY left join T_IV_SALESIC
-on T_IV_SALESIC.fid=T_IV_SALESICENTRY.fid where FINVOICENO is not null and fdate>='2020-01-01') a on a.FSRCBILLNO=t_AR_receivable.fbillno where fdate>='2020-01-01' and a.FINVOICENO is not null and FFPH is null");
+            string sql3 = @"/*dialect*/select a.FINVOICENO,t_AR_receivable.fbillno,FFPH from t_AR_receivable left join (select distinct FSRCBILLNO,FINVOICENO from T_IV_SALESICENTRY left join T_IV_SALESIC
+on T_IV_SALESIC.fid=T_IV_SALESICENTRY.fid where FINVOICENO is not null and fdate>='2020-01-01') a on a.FSRCBILLNO=t_AR_receivable.fbillno where fdate>='2020-01-01' and a.FINVOICENO is not null and FFPH is null";
 
             // Fills the receivable invoice number (FFPH) from the sales invoices whose source bill
             // number equals the receivable's bill number. Only bills dated on or after 2020-01-01
@@ -67,7 +67,7 @@ on T_IV_SALESIC.fid=T_IV_SALESICENTRY.fid where FINVOICENO is not null and fdate
 
                     string sql2 = "/*dialect*/UPDATE t_AR_receivable set FFPH=a.FINVOICENO  from t_AR_receivable left join (select distinct FSRCBILLNO,FINVOICENO from T_IV_SALESICENTRY left join T_IV_SALESIC\r\non T_IV_SALESIC.fid=T_IV_SALESICENTRY.fid where FINVOICENO is not null and fdate>='2020-01-01') a on a.FSRCBILLNO=t_AR_receivable.fbillno where fdate>='2020-01-01' and a.FINVOICENO is not null and FFPH is null ";
 
-                    DynamicObjectCollection re = DBUtils.ExecuteDynamicObject(ctx, sql2);
+                    DBUtils.ExecuteDynamicObject(ctx, sql2);
                 }
                 catch (Exception)
                 {
@@ -90,7 +90,7 @@ left join T_BD_KD100LOGISTICSCOM on T_BD_KD100LOGISTICSCOM.fid=T_SAL_KUAIDIBILL.
 left join T_IV_SALESIC on T_IV_SALESIC.fid=T_SAL_KUAIDIBILL.FSOURCEORDERID
 where (T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESOC' or T_SAL_KUAIDIBILL.FSOURCEBILL='IV_SALESIC') and FKUAIDINUM!='' and T_IV_SALESIC.F_KD_TEXT1=''";
 
-                DynamicObjectCollection re = DBUtils.ExecuteDynamicObject(ctx, sql2);
+                DBUtils.ExecuteDynamicObject(ctx, sql2);
             }
             //同步寄件人手机号
             string sql5 = @"/*dialect*/select FKUAIDINUM,T_BD_KD100LOGISTICSCOM.FCODE,FSENDERPHONE,T_SAL_OUTSTOCK.fid from T_SAL_KUAIDIBILL 
@@ -118,7 +118,7 @@ where (T_SAL_KUAIDIBILL.FSOURCEBILL='SAL_OUTSTOCK') and FKUAIDINUM!='' and T_SAL
                     // Saves a new tracking row (FEntryID 0) on each outbound bill with the courier
                     // code, sender phone, today's date and the waybill number. Values are placed
                     // into the JSON text as they are, without escaping.
-                    string aa = client.Save("SAL_OUTSTOCK",
+                    string saveResult = client.Save("SAL_OUTSTOCK",
                         @"{
 	""Creator"": """",
     ""IsDeleteEntry"":""false"",
@@ -136,7 +136,7 @@ where (T_SAL_KUAIDIBILL.FSOURCEBILL='SAL_OUTSTOCK') and FKUAIDINUM!='' and T_SAL
 	}
 }
 ");
-                    JObject responseObject = (JObject)JsonConvert.DeserializeObject(aa);
+                    JObject responseObject = (JObject)JsonConvert.DeserializeObject(saveResult);
                     // The success flag is read, and the loop moves on to the next bill whatever
                     // its value.
                     string IsSuccess = responseObject["Result"]["ResponseStatus"]["IsSuccess"].ToString();

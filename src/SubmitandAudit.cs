@@ -94,12 +94,9 @@ namespace WelteTra
         /// </summary>
         private bool CheckOpResult(IOperationResult opResult)
         {
-            bool result = false;
-
             if (opResult.IsSuccess)
             {
-                result = true;
-                return result;
+                return true;
             }
 
             // The nested operation needs a user confirmation. Its interaction context and sponsor

@@ -61,7 +61,7 @@ namespace WelteTra
 
                     // The material id is passed as a bound parameter rather than concatenated into
                     // the SQL text.
-                    DynamicObjectCollection collections = DBUtils.ExecuteDynamicObject(base.Context, sql, null, null, CommandType.Text, new SqlParam("@MaterialId", KDDbType.String, id));
+                    DBUtils.ExecuteDynamicObject(base.Context, sql, null, null, CommandType.Text, new SqlParam("@MaterialId", KDDbType.String, id));
 
                 }
             }
