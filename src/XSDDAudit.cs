@@ -45,23 +45,22 @@ namespace WelteTra
                 string sResult = client.ValidateLogin(base.Context.DBId, "Administrator", Environment.GetEnvironmentVariable("ERP_API_PASSWORD"), 2052);
                 // Every push below runs only when this equals 1. For any other result nothing is
                 // pushed, and the message can stay empty.
-                int iLoginResuleType = int.Parse(JObject.Parse(sResult)["LoginResultType"].Value<int>().ToString());
-                string sSuccessNumber = "";
-                string sMoney = "";
+                int iLoginResultType = JObject.Parse(sResult)["LoginResultType"].Value<int>();
+                string sMessage = "";
+                string sHandledIds = "";
                 var boid = "";
                 for (var i = 0; i < e.DataEntitys.Count(); i++)
                 {
                     boid = e.DataEntitys[i]["Id"].ToString();
-                    if (sMoney.Contains(boid))
+                    if (sHandledIds.Contains(boid))
                     { continue; }
                     // Id is sent as the @fid parameter of every query for this order.
                     string Id = e.DataEntitys[i]["Id"].ToString(); //用一个变量来记录当前表单
                     string date = e.DataEntitys[i]["Date"].ToString();
-                    string shu = "";
-                    string fenalyId = "";
-                    string moneyall = "";
-                    string mo = "";
-                    string quanbuFenalyId = "";
+                    string noticeEntryIds = "";
+                    string entryIds = "";
+                    string quantities = "";
+                    string entryQuantities = "";
                     // Only FENTRYID is read from this result. It lists every line of the order, so
                     // the delivery notice covers all lines.
                     string sql6 = @"/*dialect*/select a.FBASEQTY,T_SAL_ORDERentry.FQTY,T_SAL_ORDERentry.FENTRYID from T_SAL_ORDERentry
@@ -77,38 +76,38 @@ where T_SAL_ORDEr.fid =@fid";
                         // whole order goes out in one push. An order with no rows pushes nothing.
                         if (m == resultsql.Tables[0].Rows.Count - 1)
                         {
-                            shu = shu + resultsql.Tables[0].Rows[m]["FENTRYID"].ToString();
-                            if (iLoginResuleType == 1)
+                            noticeEntryIds = noticeEntryIds + resultsql.Tables[0].Rows[m]["FENTRYID"].ToString();
+                            if (iLoginResultType == 1)
                             {
-                                string Result = client.Push("SAL_SaleOrder", "{\"Ids\":\"\",\"Numbers\":[],\"EntryIds\":\"" + shu + "\",\"RuleId\":\"SaleOrder-DeliveryNotice\",\"TargetBillTypeId\":\"\",\"TargetOrgId\":0,\"TargetFormId\":\"\",\"IsEnableDefaultRule\":\"false\",\"IsDraftWhenSaveFail\":\"false\",\"CustomParams\":{}}");
+                                string Result = client.Push("SAL_SaleOrder", "{\"Ids\":\"\",\"Numbers\":[],\"EntryIds\":\"" + noticeEntryIds + "\",\"RuleId\":\"SaleOrder-DeliveryNotice\",\"TargetBillTypeId\":\"\",\"TargetOrgId\":0,\"TargetFormId\":\"\",\"IsEnableDefaultRule\":\"false\",\"IsDraftWhenSaveFail\":\"false\",\"CustomParams\":{}}");
                                 JObject jo = (JObject)JsonConvert.DeserializeObject(Result);
                                 string s = jo["Result"]["ResponseStatus"]["IsSuccess"].ToString();
                                 if (s == "True")
                                 {
-                                    var dd = jo["Result"]["ResponseStatus"]["SuccessEntitys"];
-                                    foreach (var kk in dd)
+                                    var successEntitys = jo["Result"]["ResponseStatus"]["SuccessEntitys"];
+                                    foreach (var entity in successEntitys)
                                     {
-                                        var fid = kk["Id"].ToString();
+                                        var fid = entity["Id"].ToString();
                                         // The notice's status is set to 'C' straight in the table,
                                         // not through an API call, so it shows as approved without
                                         // an approval step.
-                                        string Sql = "/*dialect*/UPDATE T_SAL_DELIVERYNOTICE set FDOCUMENTSTATUS='C'" + "" + " where fid=@fid";
-                                        DynamicObjectCollection result4 = DBUtils.ExecuteDynamicObject(this.Context, Sql, null, null, CommandType.Text, new SqlParam("@fid", KDDbType.String, fid));
-                                        sSuccessNumber = sSuccessNumber + kk["Number"].ToString() + "发货通知单下推成功;";
+                                        string Sql = "/*dialect*/UPDATE T_SAL_DELIVERYNOTICE set FDOCUMENTSTATUS='C' where fid=@fid";
+                                        DBUtils.ExecuteDynamicObject(this.Context, Sql, null, null, CommandType.Text, new SqlParam("@fid", KDDbType.String, fid));
+                                        sMessage = sMessage + entity["Number"].ToString() + "发货通知单下推成功;";
                                     }
                                 }
                                 else
                                 {
                                     // On failure the API's error list is appended to the message,
                                     // and processing moves on to the requisition step.
-                                    sSuccessNumber = sSuccessNumber + "发货通知单下推失败," + jo["Result"]["ResponseStatus"]["Errors"].ToString();
+                                    sMessage = sMessage + "发货通知单下推失败," + jo["Result"]["ResponseStatus"]["Errors"].ToString();
                                 }
                             }
 
                         }
                         else
                         {
-                            shu = shu + resultsql.Tables[0].Rows[m]["FENTRYID"].ToString() + ",";
+                            noticeEntryIds = noticeEntryIds + resultsql.Tables[0].Rows[m]["FENTRYID"].ToString() + ",";
                         }
                     }
 
@@ -135,11 +134,11 @@ left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_SAL_ORDERentry.FMATERIALI
  and FCANCELSTATUS='A' and T_SAL_ORDEr.fid !=@fid and T_SAL_ORDEr.FDATE>='2020-01-01' and T_SAL_ORDEr.FDATE<=@date and FQTY>0 group by T_BD_MATERIAL.fnumber) b on b.fnumber=j.fnumber left join (select T_BD_MATERIAL.fnumber,sum(FQTY) FQTY from T_PUR_POORDERENTRY left join T_PUR_POORDERENTRY_R on T_PUR_POORDERENTRY.FENTRYID=T_PUR_POORDERENTRY_R.FENTRYID left join T_PUR_REQUISITION on T_PUR_REQUISITION.FBILLNO=T_PUR_POORDERENTRY_R.FSRCBILLNO left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_PUR_POORDERENTRY.FMATERIALID left join T_BAS_BILLTYPE on T_BAS_BILLTYPE.FBILLTYPEID=T_PUR_REQUISITION.FBILLTYPEID where FSRCBILLNO!='' and FSTOCKBASESTOCKINQTY=0 and T_BAS_BILLTYPE.FNUMBER='CGSQD07' group by T_BD_MATERIAL.fnumber) c on c.fnumber=j.fnumber where j.fid =@fid and  (j.FQTY-((case when a.FBASEQTY is null then 0 else a.FBASEQTY end)+(case when c.FQTY is null then 0 else c.FQTY end)-(case when b.FQTY is null then 0 else b.FQTY end))>0) and j.FERPCLSID=1";
                     var result = DBUtils.ExecuteDataSet(base.Context, sql3, new List<SqlParam> { new SqlParam("@fid", KDDbType.String, Id), new SqlParam("@date", KDDbType.String, date) });
                     // Spreads each material's shortfall sl over that material's lines in this
-                    // order, in the order the query returns them. qy holds the amount already
-                    // given out.
+                    // order, in the order the query returns them. allotted holds the amount
+                    // already given out.
                     for (var j = 0; j < result.Tables[0].Rows.Count; j++)
                     {
-                        decimal qy = 0;
+                        decimal allotted = 0;
                         // Each material gets its own query for the lines of this order, so sl is
                         // matched to line ids.
                         var sql = @"/*dialect*/
@@ -153,41 +152,41 @@ where T_BD_MATERIAL.fnumber=@fnumber and T_SAL_ORDEr.fid =@fid";
                             if (z == result2.Tables[0].Rows.Count - 1)
                             {
 
-                                // The last line gets only the remainder sl-qy, and only if it is
-                                // positive and fits in that line. Otherwise the last line is left
+                                // The last line gets only the remainder sl-allotted, and only if it
+                                // is positive and fits in that line. Otherwise the last line is left
                                 // out.
-                                if (System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString()) >= System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - qy && System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - qy > 0)
+                                if (System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString()) >= System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - allotted && System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - allotted > 0)
                                 {
-                                    fenalyId = fenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
-                                    moneyall = moneyall + (System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - qy) + ",";
-                                    // mo collects "entryId;qty" pairs separated by commas, for
-                                    // setting quantities after the push. Example: sl=8 over lines
-                                    // of 5 and 6 gives "id1;5,id2;3".
-                                    mo = mo + quanbuFenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + (System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - qy) + ",";
+                                    entryIds = entryIds + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
+                                    quantities = quantities + (System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - allotted) + ",";
+                                    // entryQuantities collects "entryId;qty" pairs separated by
+                                    // commas, for setting quantities after the push. Example: sl=8
+                                    // over lines of 5 and 6 gives "id1;5,id2;3".
+                                    entryQuantities = entryQuantities + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + (System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - allotted) + ",";
                                 }
                             }
                             else
                             {
-                                // The line covers the rest of the shortfall, so it takes sl-qy and
-                                // no later lines are used.
-                                if (System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString()) >= System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - qy)
+                                // The line covers the rest of the shortfall, so it takes
+                                // sl-allotted and no later lines are used.
+                                if (System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString()) >= System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - allotted)
                                 {
-                                    fenalyId = fenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
-                                    moneyall = moneyall + (System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - qy) + ",";
-                                    mo = mo + quanbuFenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + (System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - qy) + ",";
-                                    // qy is set to sl to mark this material as fully covered
+                                    entryIds = entryIds + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
+                                    quantities = quantities + (System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - allotted) + ",";
+                                    entryQuantities = entryQuantities + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + (System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString()) - allotted) + ",";
+                                    // allotted is set to sl to mark this material as fully covered
                                     // before the break.
-                                    qy = System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString());
+                                    allotted = System.Convert.ToDecimal(result.Tables[0].Rows[j]["sl"].ToString());
                                     break;
                                 }
                                 else
                                 {
                                     // The line is smaller than the rest of the shortfall, so its
                                     // whole quantity is used and the next line takes what remains.
-                                    qy = qy + System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString());
-                                    fenalyId = fenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
-                                    moneyall = moneyall + result2.Tables[0].Rows[z]["FQTY"].ToString() + ",";
-                                    mo = mo + quanbuFenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + result2.Tables[0].Rows[z]["FQTY"].ToString() + ",";
+                                    allotted = allotted + System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString());
+                                    entryIds = entryIds + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
+                                    quantities = quantities + result2.Tables[0].Rows[z]["FQTY"].ToString() + ",";
+                                    entryQuantities = entryQuantities + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + result2.Tables[0].Rows[z]["FQTY"].ToString() + ",";
                                 }
                             }
                         }
@@ -195,51 +194,50 @@ where T_BD_MATERIAL.fnumber=@fnumber and T_SAL_ORDEr.fid =@fid";
                         // last one. No rows means no push at all.
                         if (j == result.Tables[0].Rows.Count - 1)
                         {
-                            if (iLoginResuleType == 1)
+                            if (iLoginResultType == 1)
                             {
                                 // Each trim removes the trailing comma. This needs at least one
                                 // entry collected, or Substring throws.
-                                fenalyId = fenalyId.Substring(0, fenalyId.Length - 1);
-                                moneyall = moneyall.Substring(0, moneyall.Length - 1);
-                                mo = mo.Substring(0, mo.Length - 1);
+                                entryIds = entryIds.Substring(0, entryIds.Length - 1);
+                                quantities = quantities.Substring(0, quantities.Length - 1);
+                                entryQuantities = entryQuantities.Substring(0, entryQuantities.Length - 1);
 
 
                                 // The push creates a requisition from these lines at their order
                                 // quantities. The loop below then sets each line to its share of
                                 // the shortfall.
-                                string Result = client.Push("SAL_SaleOrder", "{\"Ids\":\"\",\"Numbers\":[],\"EntryIds\":\"" + fenalyId + "\",\"RuleId\":\"SaleOrder-PurRequestion\",\"TargetBillTypeId\":\"\",\"TargetOrgId\":0,\"TargetFormId\":\"\",\"IsEnableDefaultRule\":\"false\",\"IsDraftWhenSaveFail\":\"false\",\"CustomParams\":{}}");
+                                string Result = client.Push("SAL_SaleOrder", "{\"Ids\":\"\",\"Numbers\":[],\"EntryIds\":\"" + entryIds + "\",\"RuleId\":\"SaleOrder-PurRequestion\",\"TargetBillTypeId\":\"\",\"TargetOrgId\":0,\"TargetFormId\":\"\",\"IsEnableDefaultRule\":\"false\",\"IsDraftWhenSaveFail\":\"false\",\"CustomParams\":{}}");
                                 JObject jo = (JObject)JsonConvert.DeserializeObject(Result);
                                 string s = jo["Result"]["ResponseStatus"]["IsSuccess"].ToString();
                                 if (s == "True")
                                 {
-                                    var dd = jo["Result"]["ResponseStatus"]["SuccessEntitys"];
+                                    var successEntitys = jo["Result"]["ResponseStatus"]["SuccessEntitys"];
                                     // Only the first created requisition is read, and every
                                     // quantity fix below targets that one id.
-                                    var fid = dd[0]["Id"].ToString();
-                                    sSuccessNumber = sSuccessNumber + dd[0]["Number"].ToString() + "采购申请单下推成功;";
+                                    var fid = successEntitys[0]["Id"].ToString();
+                                    sMessage = sMessage + successEntitys[0]["Number"].ToString() + "采购申请单下推成功;";
                                     // Each piece is "salesEntryId;qty". The requisition line is
                                     // found through its link row, whose FSID holds the sales line
                                     // id.
-                                    var ar1 = mo.Split(',');
+                                    var pieces = entryQuantities.Split(',');
                                     bool saved = false;
-                                    foreach (var k in ar1)
+                                    foreach (var piece in pieces)
                                     {
-                                        string k1 = k;
                                         // A piece that fails is told in the message and the rest
                                         // still run.
                                         try
                                         {
-                                            var r = k1.Split(';');
+                                            var r = piece.Split(';');
                                             var sql10 = @"/*dialect*/select T_PUR_REQENTRY.FENTRYID from T_PUR_REQENTRY 
 left join T_PUR_REQENTRY_LK on T_PUR_REQENTRY.FENTRYID=T_PUR_REQENTRY_LK.FENTRYID 
 where T_PUR_REQENTRY.fid in (select fid from T_PUR_Requisition where fid=@fid) and T_PUR_REQENTRY_LK.FSID=@sid";
-                                            var result10 = DBUtils.ExecuteDataSet(base.Context, sql10, new List<SqlParam> { new SqlParam("@fid", KDDbType.String, fid), new SqlParam("@sid", KDDbType.String, r[0].ToString()) });
+                                            var result10 = DBUtils.ExecuteDataSet(base.Context, sql10, new List<SqlParam> { new SqlParam("@fid", KDDbType.String, fid), new SqlParam("@sid", KDDbType.String, r[0]) });
                                             if (result10.Tables[0].Rows.Count > 0)
                                             {
                                                 // With IsDeleteEntry false only the named line's
                                                 // FReqQty changes, and the other lines stay as they
                                                 // are.
-                                                var Result1 = client.Save("PUR_Requisition", "{\"Creator\": \"\",\"IsDeleteEntry\":\"false\",\"Model\":{\"FID\":\"" + fid + "\",\"FEntity\": [{\"FEntryID\": \"" + result10.Tables[0].Rows[0]["FENTRYID"].ToString() + "\",\"FReqQty\": \"" + r[1].ToString() + "\"}]}}");
+                                                var Result1 = client.Save("PUR_Requisition", "{\"Creator\": \"\",\"IsDeleteEntry\":\"false\",\"Model\":{\"FID\":\"" + fid + "\",\"FEntity\": [{\"FEntryID\": \"" + result10.Tables[0].Rows[0]["FENTRYID"].ToString() + "\",\"FReqQty\": \"" + r[1] + "\"}]}}");
                                                 JObject jo1 = (JObject)JsonConvert.DeserializeObject(Result1);
                                                 string s1 = jo1["Result"]["ResponseStatus"]["IsSuccess"].ToString();
                                                 if (s1 == "True")
@@ -248,13 +246,13 @@ where T_PUR_REQENTRY.fid in (select fid from T_PUR_Requisition where fid=@fid) a
                                                 }
                                                 else
                                                 {
-                                                    sSuccessNumber = sSuccessNumber + "采购申请单数量保存失败," + jo1["Result"]["ResponseStatus"]["Errors"].ToString();
+                                                    sMessage = sMessage + "采购申请单数量保存失败," + jo1["Result"]["ResponseStatus"]["Errors"].ToString();
                                                 }
                                             }
                                         }
                                         catch (Exception ex)
                                         {
-                                            sSuccessNumber = sSuccessNumber + "采购申请单数量保存失败," + ex.Message;
+                                            sMessage = sMessage + "采购申请单数量保存失败," + ex.Message;
                                         }
                                     }
                                     // The requisition's status is set to 'C' in the table once the
@@ -262,14 +260,14 @@ where T_PUR_REQENTRY.fid in (select fid from T_PUR_Requisition where fid=@fid) a
                                     // save meets an approved bill.
                                     if (saved)
                                     {
-                                        string Sql = "/*dialect*/UPDATE T_PUR_Requisition set FDOCUMENTSTATUS='C'" + "" + " where fid=@fid";
-                                        DynamicObjectCollection result5 = DBUtils.ExecuteDynamicObject(this.Context, Sql, null, null, CommandType.Text, new SqlParam("@fid", KDDbType.String, fid));
+                                        string Sql = "/*dialect*/UPDATE T_PUR_Requisition set FDOCUMENTSTATUS='C' where fid=@fid";
+                                        DBUtils.ExecuteDynamicObject(this.Context, Sql, null, null, CommandType.Text, new SqlParam("@fid", KDDbType.String, fid));
                                     }
 
                                 }
                                 else
                                 {
-                                    sSuccessNumber = sSuccessNumber + "采购申请单下推失败," + jo["Result"]["ResponseStatus"]["Errors"].ToString();
+                                    sMessage = sMessage + "采购申请单下推失败," + jo["Result"]["ResponseStatus"]["Errors"].ToString();
                                 }
                             }
 
@@ -277,9 +275,9 @@ where T_PUR_REQENTRY.fid in (select fid from T_PUR_Requisition where fid=@fid) a
                     }
 
                     // Cleared so the production push does not carry over the requisition lines.
-                    fenalyId = "";
-                    moneyall = "";
-                    mo = "";
+                    entryIds = "";
+                    quantities = "";
+                    entryQuantities = "";
 
 
                     // Same shortfall rule for FERPCLSID=2 materials, without pending purchases.
@@ -300,7 +298,7 @@ left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_SAL_ORDERentry.FMATERIALI
                     var result1 = DBUtils.ExecuteDataSet(base.Context, sql2, new List<SqlParam> { new SqlParam("@fid", KDDbType.String, Id), new SqlParam("@date", KDDbType.String, date) });
                     for (var j = 0; j < result1.Tables[0].Rows.Count; j++)
                     {
-                        decimal qy = 0;
+                        decimal allotted = 0;
                         var sql = @"/*dialect*/
 select FQTY,FENTRYID from T_SAL_ORDERentry
 left join T_SAL_ORDEr on T_SAL_ORDERentry.fid=T_SAL_ORDER.FID
@@ -312,85 +310,84 @@ where T_BD_MATERIAL.fnumber=@fnumber and T_SAL_ORDEr.fid =@fid";
                             if (z == result2.Tables[0].Rows.Count - 1)
                             {
 
-                                if (System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString()) >= System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - qy && System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - qy > 0)
+                                if (System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString()) >= System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - allotted && System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - allotted > 0)
                                 {
-                                    fenalyId = fenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
-                                    moneyall = moneyall + (System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - qy) + ",";
-                                    mo = mo + quanbuFenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + (System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - qy) + ",";
+                                    entryIds = entryIds + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
+                                    quantities = quantities + (System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - allotted) + ",";
+                                    entryQuantities = entryQuantities + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + (System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - allotted) + ",";
                                 }
                             }
                             else
                             {
-                                if (System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString()) >= System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - qy)
+                                if (System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString()) >= System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - allotted)
                                 {
-                                    fenalyId = fenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
-                                    moneyall = moneyall + (System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - qy) + ",";
-                                    mo = mo + quanbuFenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + (System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - qy) + ",";
-                                    qy = System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString());
+                                    entryIds = entryIds + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
+                                    quantities = quantities + (System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - allotted) + ",";
+                                    entryQuantities = entryQuantities + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + (System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString()) - allotted) + ",";
+                                    allotted = System.Convert.ToDecimal(result1.Tables[0].Rows[j]["sl"].ToString());
                                     break;
                                 }
                                 else
                                 {
-                                    qy = qy + System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString());
-                                    fenalyId = fenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
-                                    moneyall = moneyall + result2.Tables[0].Rows[z]["FQTY"].ToString() + ",";
-                                    mo = mo + quanbuFenalyId + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + result2.Tables[0].Rows[z]["FQTY"].ToString() + ",";
+                                    allotted = allotted + System.Convert.ToDecimal(result2.Tables[0].Rows[z]["FQTY"].ToString());
+                                    entryIds = entryIds + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ",";
+                                    quantities = quantities + result2.Tables[0].Rows[z]["FQTY"].ToString() + ",";
+                                    entryQuantities = entryQuantities + result2.Tables[0].Rows[z]["FENTRYID"].ToString() + ";" + result2.Tables[0].Rows[z]["FQTY"].ToString() + ",";
                                 }
                             }
                         }
                         if (j == result1.Tables[0].Rows.Count - 1)
                         {
-                            if (iLoginResuleType == 1)
+                            if (iLoginResultType == 1)
                             {
-                                fenalyId = fenalyId.Substring(0, fenalyId.Length - 1);
-                                moneyall = moneyall.Substring(0, moneyall.Length - 1);
-                                mo = mo.Substring(0, mo.Length - 1);
+                                entryIds = entryIds.Substring(0, entryIds.Length - 1);
+                                quantities = quantities.Substring(0, quantities.Length - 1);
+                                entryQuantities = entryQuantities.Substring(0, entryQuantities.Length - 1);
 
 
                                 // The production order is created from these lines, and its
                                 // quantities are then set line by line as for requisitions.
-                                string Result = client.Push("SAL_SaleOrder", "{\"Ids\":\"\",\"Numbers\":[],\"EntryIds\":\"" + fenalyId + "\",\"RuleId\":\"PRD_SALEORDER2MO\",\"TargetBillTypeId\":\"\",\"TargetOrgId\":0,\"TargetFormId\":\"\",\"IsEnableDefaultRule\":\"false\",\"IsDraftWhenSaveFail\":\"false\",\"CustomParams\":{}}");
+                                string Result = client.Push("SAL_SaleOrder", "{\"Ids\":\"\",\"Numbers\":[],\"EntryIds\":\"" + entryIds + "\",\"RuleId\":\"PRD_SALEORDER2MO\",\"TargetBillTypeId\":\"\",\"TargetOrgId\":0,\"TargetFormId\":\"\",\"IsEnableDefaultRule\":\"false\",\"IsDraftWhenSaveFail\":\"false\",\"CustomParams\":{}}");
                                 JObject jo = (JObject)JsonConvert.DeserializeObject(Result);
                                 string s = jo["Result"]["ResponseStatus"]["IsSuccess"].ToString();
                                 if (s == "True")
                                 {
-                                    var dd = jo["Result"]["ResponseStatus"]["SuccessEntitys"];
-                                    // Here fid holds the bill number, not an id, and the lookup
-                                    // below matches on fbillno.
-                                    var fid = dd[0]["Number"].ToString();
-                                    sSuccessNumber = sSuccessNumber + fid + "生产订单下推成功;";
-                                    var ar1 = mo.Split(',');
-                                    foreach (var k in ar1)
+                                    var successEntitys = jo["Result"]["ResponseStatus"]["SuccessEntitys"];
+                                    // The lookup below matches the production order on its bill
+                                    // number.
+                                    var billNo = successEntitys[0]["Number"].ToString();
+                                    sMessage = sMessage + billNo + "生产订单下推成功;";
+                                    var pieces = entryQuantities.Split(',');
+                                    foreach (var piece in pieces)
                                     {
-                                        string k1 = k;
                                         try
                                         {
-                                            var r = k1.Split(';');
+                                            var r = piece.Split(';');
                                             var sql10 = @"/*dialect*/select T_PRD_MOENTRY.FENTRYID,T_PRD_MOENTRY.fid from T_PRD_MOENTRY 
 left join T_PRD_MOENTRY_LK on T_PRD_MOENTRY.FENTRYID=T_PRD_MOENTRY_LK.FENTRYID 
 where T_PRD_MOENTRY.fid in (select fid from T_PRD_MO where fbillno=@billno) and T_PRD_MOENTRY_LK.FSID=@sid";
-                                            var result10 = DBUtils.ExecuteDataSet(base.Context, sql10, new List<SqlParam> { new SqlParam("@billno", KDDbType.String, fid), new SqlParam("@sid", KDDbType.String, r[0].ToString()) });
+                                            var result10 = DBUtils.ExecuteDataSet(base.Context, sql10, new List<SqlParam> { new SqlParam("@billno", KDDbType.String, billNo), new SqlParam("@sid", KDDbType.String, r[0]) });
                                             if (result10.Tables[0].Rows.Count > 0)
                                             {
                                                 // Only the quantity is saved. Unlike requisitions,
                                                 // no status is written here.
-                                                var Result1 = client.Save("PRD_MO", "{\"Creator\": \"\",\"IsDeleteEntry\":\"false\",\"Model\":{\"FID\":\"" + result10.Tables[0].Rows[0]["fid"].ToString() + "\",\"FEntity\": [{\"FEntryID\": \"" + result10.Tables[0].Rows[0]["FENTRYID"].ToString() + "\",\"FQty\": \"" + r[1].ToString() + "\"}]}}");
+                                                var Result1 = client.Save("PRD_MO", "{\"Creator\": \"\",\"IsDeleteEntry\":\"false\",\"Model\":{\"FID\":\"" + result10.Tables[0].Rows[0]["fid"].ToString() + "\",\"FEntity\": [{\"FEntryID\": \"" + result10.Tables[0].Rows[0]["FENTRYID"].ToString() + "\",\"FQty\": \"" + r[1] + "\"}]}}");
                                                 JObject jo1 = (JObject)JsonConvert.DeserializeObject(Result1);
                                                 if (jo1["Result"]["ResponseStatus"]["IsSuccess"].ToString() != "True")
                                                 {
-                                                    sSuccessNumber = sSuccessNumber + "生产订单数量保存失败," + jo1["Result"]["ResponseStatus"]["Errors"].ToString();
+                                                    sMessage = sMessage + "生产订单数量保存失败," + jo1["Result"]["ResponseStatus"]["Errors"].ToString();
                                                 }
                                             }
                                         }
                                         catch (Exception ex)
                                         {
-                                            sSuccessNumber = sSuccessNumber + "生产订单数量保存失败," + ex.Message;
+                                            sMessage = sMessage + "生产订单数量保存失败," + ex.Message;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    sSuccessNumber = sSuccessNumber + "生产订单下推失败," + jo["Result"]["ResponseStatus"]["Errors"].ToString();
+                                    sMessage = sMessage + "生产订单下推失败," + jo["Result"]["ResponseStatus"]["Errors"].ToString();
                                 }
                             }
 
@@ -399,9 +396,9 @@ where T_PRD_MOENTRY.fid in (select fid from T_PRD_MO where fbillno=@billno) and 
                 }
                 // All results from every order in the batch are joined into the first result's
                 // message.
-                base.OperationResult.OperateResult[0].Message = sSuccessNumber;
+                base.OperationResult.OperateResult[0].Message = sMessage;
             }
-            catch (Exception es)
+            catch (Exception)
             {
                 // Rethrowing keeps the stack trace. Documents already pushed stay in place.
                 throw;
