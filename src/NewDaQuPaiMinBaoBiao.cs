@@ -75,13 +75,13 @@ return reportHeader;
 
         public override void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
-            DynamicObject customFilter = filter.FilterParameter.CustomFilter as DynamicObject;
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
             string FDate = customFilter["FDate"].ToString().Replace("'", "''");
             string FDate1 = customFilter["FDate1"].ToString().Replace("'", "''");
             string Fdq = "";
             // The region filter is only added when regions are chosen; with none selected, Fdq
             // stays empty and every department is reported.
-            if (((DynamicObjectCollection)(filter.FilterParameter.CustomFilter["F_PAEZ_DaQu"] as DynamicObjectCollection)).Count > 0)
+            if ((filter.FilterParameter.CustomFilter["F_PAEZ_DaQu"] as DynamicObjectCollection).Count > 0)
             {
                 foreach (DynamicObject dynamicObject in filter.FilterParameter.CustomFilter["F_PAEZ_DaQu"] as DynamicObjectCollection)
                 {
@@ -190,11 +190,11 @@ left join T_BD_DEPARTMENT_L  on T_BD_DEPARTMENT_L.FDEPTID=T_BD_DEPARTMENT.FDEPTI
                 reportTitle.AddTitle("F_PAEZ_Date1", FDate1);
             }
 
-            DynamicObject customFilter = filter.FilterParameter.CustomFilter as DynamicObject;
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
             string beginDate = customFilter["FDate"].ToString().Replace("'", "''");
             string endDate = customFilter["FDate1"].ToString().Replace("'", "''");
             string Fdq = "";
-            if (((DynamicObjectCollection)(filter.FilterParameter.CustomFilter["F_PAEZ_DaQu"] as DynamicObjectCollection)).Count > 0)
+            if ((filter.FilterParameter.CustomFilter["F_PAEZ_DaQu"] as DynamicObjectCollection).Count > 0)
             {
                 foreach (DynamicObject dynamicObject in filter.FilterParameter.CustomFilter["F_PAEZ_DaQu"] as DynamicObjectCollection)
                 {

@@ -21,7 +21,7 @@ namespace weltetra
         {
             base.Initialize();
             this.ReportProperty.IdentityFieldName = "FIDENTITYID";//必须加上表体主键
-            this.ReportProperty.ReportType = 0;//报表类型
+            this.ReportProperty.ReportType = ReportType.REPORTTYPE_NORMAL;//报表类型
             this.ReportProperty.IsGroupSummary = true;//是否分组汇总
             this.ReportProperty.ReportName = new LocaleValue("新销售员排名表", Context.UserLocale.LCID);//报表名称
             //用控制币别精度的字段来设置货币的小数位数
@@ -52,7 +52,7 @@ namespace weltetra
             header.AddChild("MaoLi", new LocaleValue("毛利", Context.UserLocale.LCID), SqlStorageType.SqlDecimal);
             header.AddChild("WanChenlv", new LocaleValue("当月指标完成率(%)", Context.UserLocale.LCID), SqlStorageType.SqlDecimal);
             header.AddChild("THBL", new LocaleValue("退货比例(%)", Context.UserLocale.LCID), SqlStorageType.SqlDecimal);
-            return header; ;
+            return header;
 
         }
 
@@ -86,9 +86,9 @@ namespace weltetra
         }
         public override void BuilderReportSqlAndTempTable(IRptParams filter, string tableName)
         {
-            DynamicObject fo = filter.FilterParameter.CustomFilter;
-            string oneTime = fo["FDate"].ToString().Replace("'", "''");
-            string twoTime = fo["FDate1"].ToString().Replace("'", "''");
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
+            string oneTime = customFilter["FDate"].ToString().Replace("'", "''");
+            string twoTime = customFilter["FDate1"].ToString().Replace("'", "''");
             int userid = Convert.ToInt32(Context.UserId);
             string sqlBoss = $@"/*dialect*/select T_ORG_POST_L.fname from T_HR_EMPINFO 
 left join T_BD_STAFF on T_BD_STAFF.FEmpInfoId=T_HR_EMPINFO.fid
@@ -98,7 +98,7 @@ left join T_sec_user on T_sec_user.FLINKOBJECT= T_HR_EMPINFO.FPERSONID where
    T_ORG_POST_L.FNAME not like '%总监%' and T_ORG_POST_L.FNAME not like '%经理%' and T_ORG_POST_L.FNAME not like '%副总%' and T_BD_STAFFPOSTINFO.FISFIRSTPOST=1 and T_sec_user.fuserid= '{userid}'";
             DataSet ds1Boss = DBUtils.ExecuteDataSet(this.Context, sqlBoss);
             string XiaoShouYuanId = "";
-            if (fo["F_PAEZ_XiaoShouYuan_Id"].ToString() != "0" && fo["F_PAEZ_XiaoShouYuan_Id"].ToString() != "-1")
+            if (customFilter["F_PAEZ_XiaoShouYuan_Id"].ToString() != "0" && customFilter["F_PAEZ_XiaoShouYuan_Id"].ToString() != "-1")
             {
                 XiaoShouYuanId = $@" and
 				T_HR_EMPINFO_L.FNAME= (select distinct FNAME
@@ -107,7 +107,7 @@ left join T_HR_EMPINFO YG--员工表
 on YG.FSTAFFNUMBER=XSY.FNUMBER
 left join T_HR_EMPINFO_L YG_TI--员工明细表
 on YG_TI.FID=YG.FID 
-				where XSY.fid = '{fo["F_PAEZ_XiaoShouYuan_Id"].ToString().Replace("'", "''")}'
+				where XSY.fid = '{customFilter["F_PAEZ_XiaoShouYuan_Id"].ToString().Replace("'", "''")}'
 										)";
             }
             this.KSQL_SEQ = string.Format(this.KSQL_SEQ, "XiaoShouYuanName");
@@ -189,8 +189,8 @@ where F_DATEMM>='{oneTime}' and F_DATEMM<='{twoTime}' and T_ORG_POST_L.FLOCALEID
         public override ReportTitles GetReportTitles(IRptParams filter)
         {
             ReportTitles reportTitles = new ReportTitles();
-            string founeTime = filter.FilterParameter.CustomFilter["FDate"].ToString();
-            string ftwoTime = filter.FilterParameter.CustomFilter["FDate1"].ToString();
+            string FDate = filter.FilterParameter.CustomFilter["FDate"].ToString();
+            string FDate1 = filter.FilterParameter.CustomFilter["FDate1"].ToString();
             string fxiaoshouyuan = "";
             fxiaoshouyuan = " and V_BD_SALESMAN_L.fid ='" + filter.FilterParameter.CustomFilter["F_PAEZ_XiaoShouYuan_Id"].ToString().Replace("'", "''") + "'";
             string xsy = "";
@@ -209,19 +209,19 @@ where F_DATEMM>='{oneTime}' and F_DATEMM<='{twoTime}' and T_ORG_POST_L.FLOCALEID
             {
                 reportTitles.AddTitle("F_PAEZ_XiaoShouRuan", "所有");
             }
-            if (founeTime != "" && founeTime != null)
+            if (FDate != "" && FDate != null)
             {
-                reportTitles.AddTitle("F_PAEZ_Date", founeTime);
+                reportTitles.AddTitle("F_PAEZ_Date", FDate);
             }
-            if (ftwoTime != "" && ftwoTime != null)
+            if (FDate1 != "" && FDate1 != null)
             {
-                reportTitles.AddTitle("F_PAEZ_Date1", ftwoTime);
+                reportTitles.AddTitle("F_PAEZ_Date1", FDate1);
             }
-            DynamicObject fo = filter.FilterParameter.CustomFilter;
-            string oneTime = fo["FDate"].ToString().Replace("'", "''");
-            string twoTime = fo["FDate1"].ToString().Replace("'", "''");
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
+            string oneTime = customFilter["FDate"].ToString().Replace("'", "''");
+            string twoTime = customFilter["FDate1"].ToString().Replace("'", "''");
             string XiaoShouYuanId = "";
-            if (fo["F_PAEZ_XiaoShouYuan_Id"].ToString() != "0" && fo["F_PAEZ_XiaoShouYuan_Id"].ToString() != "-1")
+            if (customFilter["F_PAEZ_XiaoShouYuan_Id"].ToString() != "0" && customFilter["F_PAEZ_XiaoShouYuan_Id"].ToString() != "-1")
             {
                 XiaoShouYuanId = $@" and
 				T_HR_EMPINFO_L.FNAME= (select distinct FNAME
@@ -230,7 +230,7 @@ left join T_HR_EMPINFO YG--员工表
 on YG.FSTAFFNUMBER=XSY.FNUMBER
 left join T_HR_EMPINFO_L YG_TI--员工明细表
 on YG_TI.FID=YG.FID 
-				where XSY.fid = '{fo["F_PAEZ_XiaoShouYuan_Id"].ToString().Replace("'", "''")}'
+				where XSY.fid = '{customFilter["F_PAEZ_XiaoShouYuan_Id"].ToString().Replace("'", "''")}'
 										)";
             }
             string sql3 = $@"/*dialect*/select case when sum(PAEZ_t_Cust_Entry100013.F_PAEZ_DANYUEZHIBIAO)=0 then cast(round(0,100) as  numeric(38,0)) else cast(round(((case when sum(XSDD.FALLAMOUNT) is null then 0 else sum(XSDD.FALLAMOUNT) end)-(case when sum(TH.FALLAMOUNT) is null then 0 else sum(TH.FALLAMOUNT) end))/sum(PAEZ_t_Cust_Entry100013.F_PAEZ_DANYUEZHIBIAO)*100,100) as  numeric(38,0)) end WanChenlv from PAEZ_t_Cust_Entry100013

@@ -59,11 +59,11 @@ namespace weltetra
         {
             //这个设置的过滤字段
             ReportHeader header = new ReportHeader();
-            DynamicObject daochu = filter.FilterParameter.CustomFilter;
-            string Date = daochu["FDate"].ToString();
-            string Date1 = daochu["FDate1"].ToString();
-            string F_kd_CheckBox = daochu["F_kd_CheckBox"].ToString();
-            string F_kd_CheckBox1 = daochu["F_kd_CheckBox1"].ToString();
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
+            string Date = customFilter["FDate"].ToString();
+            string Date1 = customFilter["FDate1"].ToString();
+            string F_kd_CheckBox = customFilter["F_kd_CheckBox"].ToString();
+            string F_kd_CheckBox1 = customFilter["F_kd_CheckBox1"].ToString();
 
             //F_kd_CheckBox   其中是代基础资料
             //F_kd_CheckBox1   表示是销售部
@@ -109,8 +109,8 @@ namespace weltetra
         public override List<SummaryField> GetSummaryColumnInfo(IRptParams filter)
         {
             List<SummaryField> fields = new List<SummaryField>();
-            DynamicObject daochu = filter.FilterParameter.CustomFilter;
-            string F_kd_CheckBox = daochu["F_kd_CheckBox"].ToString();
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
+            string F_kd_CheckBox = customFilter["F_kd_CheckBox"].ToString();
             if (F_kd_CheckBox == "False") {
                 fields.Add(new SummaryField(string.Format(@"XiaoShouZhiBiao"), BOSEnums.Enu_SummaryType.SUM));
             }
@@ -131,11 +131,11 @@ namespace weltetra
             // Both check boxes are read as the strings "True" or "False". When both are "False",
             // no branch below runs and no SQL is executed, the same as in GetReportHeaders, which
             // then adds no columns.
-            DynamicObject daochu = filter.FilterParameter.CustomFilter;
-            string Date = daochu["FDate"].ToString();
-            string Date1 = daochu["FDate1"].ToString();
-            string F_kd_CheckBox = daochu["F_kd_CheckBox"].ToString();
-            string F_kd_CheckBox1 = daochu["F_kd_CheckBox1"].ToString();
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
+            string Date = customFilter["FDate"].ToString();
+            string Date1 = customFilter["FDate1"].ToString();
+            string F_kd_CheckBox = customFilter["F_kd_CheckBox"].ToString();
+            string F_kd_CheckBox1 = customFilter["F_kd_CheckBox1"].ToString();
 
             string KSQL_WHERE = "";
 
@@ -147,8 +147,7 @@ namespace weltetra
             {
                 foreach (var item in (DynamicObjectCollection)filter.FilterParameter.CustomFilter["F_PAEZ_SF"])
                 {
-                    var iteam = item;
-                    KSQL_WHERE = KSQL_WHERE + "'" + Convert.ToString(iteam["F_PAEZ_SF_Id"]).Replace("'", "''") + "',";
+                    KSQL_WHERE = KSQL_WHERE + "'" + Convert.ToString(item["F_PAEZ_SF_Id"]).Replace("'", "''") + "',";
                 }
                 KSQL_WHERE = " and DanXuanFuZhuZiLiao.FDATAVALUE in (select FDATAVALUE from T_BAS_ASSISTANTDATAENTRY_L where fentryid in (" + KSQL_WHERE.Substring(0, KSQL_WHERE.Length - 1) + "))";
             }
@@ -163,8 +162,7 @@ namespace weltetra
             {
                 foreach (var item in (DynamicObjectCollection)filter.FilterParameter.CustomFilter["F_PAEZ_SF"])
                 {
-                    var iteam = item;
-                    sqlCheck = sqlCheck + "'" + Convert.ToString(iteam["F_PAEZ_SF_Id"]).Replace("'", "''") + "',";
+                    sqlCheck = sqlCheck + "'" + Convert.ToString(item["F_PAEZ_SF_Id"]).Replace("'", "''") + "',";
                 }
                 sqlCheck = " and XSDD.shengfen in (select FDATAVALUE from T_BAS_ASSISTANTDATAENTRY_L where fentryid in (" + sqlCheck.Substring(0, sqlCheck.Length - 1) + "))";
             }
@@ -175,7 +173,7 @@ namespace weltetra
             // A manager id of "0" or "-1" means no manager was picked, so no filter is added. The
             // id is matched to the employee name, and the name is compared to T_HR_EMPINFO_L.FNAME
             // in the outer query.
-            if (daochu["F_kd_sqjl_Id"].ToString() != "0" && daochu["F_kd_sqjl_Id"].ToString() != "-1")
+            if (customFilter["F_kd_sqjl_Id"].ToString() != "0" && customFilter["F_kd_sqjl_Id"].ToString() != "-1")
             {
                 jiank = string.Format(
                     @" and T_HR_EMPINFO_L.FNAME= (select distinct FNAME  from V_BD_SALESMAN XSY --销售员表 
@@ -184,7 +182,7 @@ namespace weltetra
                                         left join T_HR_EMPINFO_L YG_TI--员工明细表
                                         on YG_TI.FID=YG.FID 
 									    where XSY.fid = '{0}'
-										)", daochu["F_kd_sqjl_Id"].ToString().Replace("'", "''"));
+										)", customFilter["F_kd_sqjl_Id"].ToString().Replace("'", "''"));
             }
             #endregion
 
@@ -364,11 +362,11 @@ T_SAL_ORDERENTRY.FMRPCLOSESTATUS='B')) and FMRPTERMINATESTATUS='A'  group by Dan
                 reportTitles.AddTitle("F_PAEZ_Date1", date2);
             }
 
-            DynamicObject daochu = filter.FilterParameter.CustomFilter;
-            string Date = daochu["FDate"].ToString();
-            string Date1 = daochu["FDate1"].ToString();
-            string F_kd_CheckBox = daochu["F_kd_CheckBox"].ToString();
-            string F_kd_CheckBox1 = daochu["F_kd_CheckBox1"].ToString();
+            DynamicObject customFilter = filter.FilterParameter.CustomFilter;
+            string Date = customFilter["FDate"].ToString();
+            string Date1 = customFilter["FDate1"].ToString();
+            string F_kd_CheckBox = customFilter["F_kd_CheckBox"].ToString();
+            string F_kd_CheckBox1 = customFilter["F_kd_CheckBox1"].ToString();
 
             #region 这里是省份的SQL
             string KSQL_WHERE = "";
@@ -376,15 +374,14 @@ T_SAL_ORDERENTRY.FMRPCLOSESTATUS='B')) and FMRPTERMINATESTATUS='A'  group by Dan
             {
                 foreach (var item in (DynamicObjectCollection)filter.FilterParameter.CustomFilter["F_PAEZ_SF"])
                 {
-                    var iteam = item;
-                    KSQL_WHERE = KSQL_WHERE + "'" + Convert.ToString(iteam["F_PAEZ_SF_Id"]).Replace("'", "''") + "',";
+                    KSQL_WHERE = KSQL_WHERE + "'" + Convert.ToString(item["F_PAEZ_SF_Id"]).Replace("'", "''") + "',";
                 }
                 KSQL_WHERE = " and DanXuanFuZhuZiLiao.FDATAVALUE in (select FDATAVALUE from T_BAS_ASSISTANTDATAENTRY_L where fentryid in (" + KSQL_WHERE.Substring(0, KSQL_WHERE.Length - 1) + "))";
             }
             #endregion
             #region 省区经理
             string jiank = "";
-            if (daochu["F_kd_sqjl_Id"].ToString() != "0" && daochu["F_kd_sqjl_Id"].ToString() != "-1")
+            if (customFilter["F_kd_sqjl_Id"].ToString() != "0" && customFilter["F_kd_sqjl_Id"].ToString() != "-1")
             {
                 jiank = string.Format(
                     @" and T_HR_EMPINFO_L.FNAME= (select distinct FNAME  from V_BD_SALESMAN XSY --销售员表 
@@ -393,7 +390,7 @@ T_SAL_ORDERENTRY.FMRPCLOSESTATUS='B')) and FMRPTERMINATESTATUS='A'  group by Dan
                                         left join T_HR_EMPINFO_L YG_TI--员工明细表
                                         on YG_TI.FID=YG.FID 
 									    where XSY.fid = '{0}'
-										)", daochu["F_kd_sqjl_Id"].ToString().Replace("'", "''"));
+										)", customFilter["F_kd_sqjl_Id"].ToString().Replace("'", "''"));
             }
 
             #endregion

@@ -32,7 +32,7 @@ namespace weltetra
             // Turns on grouped subtotals, which use the fields listed in GetSummaryColumnInfo.
             this.ReportProperty.IsGroupSummary = true;
             this.ReportProperty.ReportName = new LocaleValue("浏览销售员销售指标录入明细表", this.Context.UserLocale.LCID);
-            var i = new DecimalControlField()
+            var decimalControlField = new DecimalControlField()
             {
                 ByDecimalControlFieldName = "xiaoshouer",
                 DecimalControlFieldName = "FAMOUNTDIGITS",
@@ -272,16 +272,16 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
             // This id condition is only used when a salesperson is selected. When none is chosen,
             // the id parsed as 0 or -1 is never queried.
             FilterXiaoShouYuanFid = " and V_BD_SALESMAN_L.fid =" + XiaoShouYuanId;
-            string Sql_XiaoShouRuan = "";
+            string Sql_XiaoShouYuan = "";
             if (filter.FilterParameter.CustomFilter["F_PAEZ_XiaoShouYuan_Id"].ToString() != "0" && filter.FilterParameter.CustomFilter["F_PAEZ_XiaoShouYuan_Id"].ToString() != "-1")
             {
-                Sql_XiaoShouRuan = $@"/*dialect*/
+                Sql_XiaoShouYuan = $@"/*dialect*/
                                     select FNAME 
                                     from V_BD_SALESMAN_L
                                     where
                                     V_BD_SALESMAN_L.FLOCALEID ='2052' {FilterXiaoShouYuanFid}
                                     ";
-                DataSet XiaoShouYuan_Table = DBUtils.ExecuteDataSet(base.Context, Sql_XiaoShouRuan);
+                DataSet XiaoShouYuan_Table = DBUtils.ExecuteDataSet(base.Context, Sql_XiaoShouYuan);
                 // Takes the first localized name returned for the id, in locale 2052.
                 reportTitle.AddTitle("F_PAEZ_XiaoShouRuan", XiaoShouYuan_Table.Tables[0].Rows[0][0].ToString());
             }
@@ -301,7 +301,7 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
             #endregion 获取过滤条件
 
             DynamicObject _CustomFilterInfo = filter.FilterParameter.CustomFilter;
-            string FilteStartTime = ((DateTime)_CustomFilterInfo["FDate"]).ToString();
+            string FilterStartTime = ((DateTime)_CustomFilterInfo["FDate"]).ToString();
             string FilterEndTime = ((DateTime)_CustomFilterInfo["FDate1"]).ToString();
             string FilterXiaoShouYuan = "";//筛选
             if (_CustomFilterInfo["F_PAEZ_XiaoShouYuan_Id"].ToString() != "0" && _CustomFilterInfo["F_PAEZ_XiaoShouYuan_Id"].ToString() != "-1")
@@ -311,9 +311,9 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
             KSQL_SEQ = string.Format(KSQL_SEQ, "XiaoShouYuanName");
             //年月表
             string Sql_Time = $@"/*dialect*/
-select convert(varchar(7),DATEADD(month,number,'{FilteStartTime}'),120) AS Year_Month  
+select convert(varchar(7),DATEADD(month,number,'{FilterStartTime}'),120) AS Year_Month  
 from master.dbo.spt_values  
-where type='p' AND number <= DATEDIFF(month,'{FilteStartTime}','{FilterEndTime}') ";
+where type='p' AND number <= DATEDIFF(month,'{FilterStartTime}','{FilterEndTime}') ";
             DataSet Time_CreateTable = DBUtils.ExecuteDataSet(base.Context, Sql_Time);
             string Month_Xiaoshou = string.Empty;
             string End_Month_Xiaoshou = string.Empty;
@@ -364,10 +364,10 @@ where type='p' AND number <= DATEDIFF(month,'{FilteStartTime}','{FilterEndTime}'
 									left join T_BD_MATERIAL on T_SAL_OUTSTOCKENTRY.FMATERIALID=T_BD_MATERIAL.FMATERIALID --物料信息表
 left join T_BD_MATERIAL_L on T_BD_MATERIAL_L.FMATERIALID=T_BD_MATERIAL.FMATERIALID --物料信息表_L
 left join T_BD_MATERIALGROUP_L on T_BD_MATERIALGROUP_L.FID=T_BD_MATERIAL.FMATERIALGROUP --物料分组表_L
-left join (select T_BD_MATERIAL.FNUMBER,max(FDEFAULTPRICEO) FDEFAULTPRICEO from T_SAL_PRICELISTENTRY left join T_SAL_PRICELIST  on T_SAL_PRICELIST.FID=T_SAL_PRICELISTENTRY.FID left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_SAL_PRICELISTENTRY.FMATERIALID  where  T_SAL_PRICELIST.FFORBIDSTATUS='A' and T_SAL_PRICELISTENTRY.FEFFECTIVEDATE<='{FilteStartTime}' and T_SAL_PRICELISTENTRY.FEXPRIYDATE>='{FilterEndTime}'  group by T_BD_MATERIAL.FNUMBER ) T_SAL_PRICELISTENTRY  on T_BD_MATERIAL.FNUMBER=T_SAL_PRICELISTENTRY.FNUMBER --销售价目表_价格明细
+left join (select T_BD_MATERIAL.FNUMBER,max(FDEFAULTPRICEO) FDEFAULTPRICEO from T_SAL_PRICELISTENTRY left join T_SAL_PRICELIST  on T_SAL_PRICELIST.FID=T_SAL_PRICELISTENTRY.FID left join T_BD_MATERIAL on T_BD_MATERIAL.FMATERIALID=T_SAL_PRICELISTENTRY.FMATERIALID  where  T_SAL_PRICELIST.FFORBIDSTATUS='A' and T_SAL_PRICELISTENTRY.FEFFECTIVEDATE<='{FilterStartTime}' and T_SAL_PRICELISTENTRY.FEXPRIYDATE>='{FilterEndTime}'  group by T_BD_MATERIAL.FNUMBER ) T_SAL_PRICELISTENTRY  on T_BD_MATERIAL.FNUMBER=T_SAL_PRICELISTENTRY.FNUMBER --销售价目表_价格明细
 left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid --物料分组表
                                         where  
-                                        (XSCKD.FDATE >= CONVERT(datetime ,'{FilteStartTime}',101) 
+                                        (XSCKD.FDATE >= CONVERT(datetime ,'{FilterStartTime}',101) 
                                         and XSCKD.FDATE <=CONVERT(datetime ,'{FilterEndTime}',101))
                                         and CONVERT(varchar(7),XSCKD.FDATE,120) = '{Time}' and T_BD_MATERIAL_L.FLOCALEID=2052 and T_BD_MATERIALGROUP_L.FLOCALEID=2052
                                         --and XSCKD_TI_R.FSRCTYPE!='SAL_OUTSTOCK'
@@ -389,7 +389,7 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
                                         on YG.FSTAFFNUMBER=XSY.FNUMBER
                                         left join T_HR_EMPINFO_L YG_TI--员工明细表
                                         on YG_TI.FID=YG.FID 
-                                        and  (PAEZ_t_Cust_Entry100012.FDATECREATE >= CONVERT(datetime ,'{FilteStartTime}',101) 
+                                        and  (PAEZ_t_Cust_Entry100012.FDATECREATE >= CONVERT(datetime ,'{FilterStartTime}',101) 
                                         and PAEZ_t_Cust_Entry100012.FDATECREATE <=CONVERT(datetime ,'{FilterEndTime}',101)) 
 
                                         and CONVERT(varchar(7),PAEZ_t_Cust_Entry100012.FDATECREATE,120) = '{Time}'
@@ -412,7 +412,7 @@ left join T_BD_MATERIALGROUP on T_BD_MATERIALGROUP.fid=T_BD_MATERIALGROUP_L.fid 
 										on YG_TI.FID=YG.FID 
 
 										where
-                                        (XSTHD.FDATE >= CONVERT(datetime ,'{FilteStartTime}',101) 
+                                        (XSTHD.FDATE >= CONVERT(datetime ,'{FilterStartTime}',101) 
                                         and XSTHD.FDATE <=CONVERT(datetime ,'{FilterEndTime}',101))
                                         and CONVERT(varchar(7),XSTHD.FDATE,120) = '{Time}'
 										group by YG.FSTAFFNUMBER,YG_TI.FNAME
